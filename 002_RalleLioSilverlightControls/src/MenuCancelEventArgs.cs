@@ -1,0 +1,35 @@
+using System.ComponentModel;
+
+namespace RalleLio.Silverlight.Controls
+{
+    /// <summary>
+    /// These events are used when a MenuItem event that can be cancelled is reised.
+    /// </summary>
+    public class MenuCancelEventArgs : CancelEventArgs
+    {
+        /// <summary>
+        /// Cancel comes from CancelEventArgs and starts false; the raiser reads it after handlers
+        /// run to decide whether the item action proceeds.
+        /// </summary>
+        private MenuItem item;
+        /// <summary>
+        /// Initiliazes the MenuCancelEventArgs instance.
+        /// </summary>
+        /// <param name="item">The item for which the event is raised.</param>
+        public MenuCancelEventArgs(MenuItem item)
+        {
+            // The item is kept as given, even when null.
+            this.item = item;
+        }
+        /// <summary>
+        /// Gets the item for which the event has been raised.
+        /// </summary>
+        public MenuItem Item
+        {
+            get
+            {
+                return this.item;
+            }
+        }
+    }
+}
