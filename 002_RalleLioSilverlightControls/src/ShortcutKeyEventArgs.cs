@@ -22,4 +22,10 @@ namespace RalleLio.Silverlight.Controls
         /// </summary>
         public MenuItem Item { get; set; }
     }
+    /// <summary>
+    /// Represents the method that will handle events raised by the Menu control.
+    /// </summary>
+    /// <param name="sender">Source of the event.</param>
+    /// <param name="args">A System.EventArgs that contains the event data.</param>
+    public delegate void ShortcutKeyEventHandler(object sender, ShortcutKeyEventArgs args);
 }
