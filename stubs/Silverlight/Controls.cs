@@ -46,13 +46,15 @@ namespace System.Windows.Controls
         protected object DefaultStyleKey
         {
             get { return this.defaultStyleKey; }
-            set
-            {
-                Style old = this.ImplicitStyle;
-                this.defaultStyleKey = value;
-                this.defaultStyle = value is Type ? ThemeStyles.Find((Type)value) : null;
-                this.StyleValuesChanged(old, this.defaultStyle);
-            }
+            set { this.defaultStyleKey = value; }
+        }
+
+        /// <summary>Applies the default style once, as the control first builds its tree.</summary>
+        private void EnsureDefaultStyle()
+        {
+            if (this.defaultStyle != null || !(this.defaultStyleKey is Type)) return;
+            this.defaultStyle = ThemeStyles.Find((Type)this.defaultStyleKey);
+            this.StyleValuesChanged(null, this.defaultStyle);
         }
 
         internal override Style ImplicitStyle { get { return this.defaultStyle; } }
@@ -65,6 +67,7 @@ namespace System.Windows.Controls
         /// <summary>Builds the visual tree from the Template; true when a new tree was built.</summary>
         public bool ApplyTemplate()
         {
+            this.EnsureDefaultStyle();
             ControlTemplate template = this.Template;
             if (template == this.appliedTemplate && (template != null || this.templateRoot != null || !this.HasDefaultTree)) return false;
             if (this.templateRoot != null) Detach(this.templateRoot);

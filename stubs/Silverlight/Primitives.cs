@@ -48,6 +48,10 @@ namespace System.Windows
             double left = Math.Min(this.X, rect.X), top = Math.Min(this.Y, rect.Y);
             this = new Rect(left, top, Math.Max(this.Right, rect.Right) - left, Math.Max(this.Bottom, rect.Bottom) - top);
         }
+        public static bool operator ==(Rect a, Rect b) { return a.X == b.X && a.Y == b.Y && a.Width == b.Width && a.Height == b.Height; }
+        public static bool operator !=(Rect a, Rect b) { return !(a == b); }
+        public override bool Equals(object o) { return o is Rect && this == (Rect)o; }
+        public override int GetHashCode() { return this.X.GetHashCode() ^ this.Y.GetHashCode() ^ this.Width.GetHashCode() ^ this.Height.GetHashCode(); }
         public override string ToString() { return this.X + "," + this.Y + "," + this.Width + "," + this.Height; }
     }
 

@@ -423,10 +423,10 @@ namespace System.Windows
 
         internal override bool TryGetStyleValue(DependencyProperty dp, out object value)
         {
-            Style style = this.Style ?? this.ImplicitStyle;
-            if (dp != StyleProperty && style != null && style.TryGetValue(dp, out value)) return true;
             value = null;
-            return false;
+            if (dp == StyleProperty) return false;
+            Style style = this.Style ?? this.ImplicitStyle;
+            return style != null && style.TryGetValue(dp, out value);
         }
 
         /// <summary>The default style of a control, found by its DefaultStyleKey.</summary>
@@ -457,15 +457,11 @@ namespace System.Windows
             if (newStyle != null) props.UnionWith(newStyle.Properties);
             foreach (DependencyProperty dp in props)
             {
-                object old = oldStyle != null && oldStyle.TryGetValue(dp, out object o) && !this.HasLocalValue(dp) ? o : this.GetValueWithoutStyle(dp, newStyle);
+                object old;
+                if (this.HasLocalValue(dp)) old = this.ReadLocalValue(dp);
+                else if (oldStyle == null || !oldStyle.TryGetValue(dp, out old)) old = dp.GetDefault();
                 this.Changed(dp, old);
             }
-        }
-
-        private object GetValueWithoutStyle(DependencyProperty dp, Style style)
-        {
-            object v = this.ReadLocalValue(dp);
-            return v != DependencyProperty.UnsetValue ? v : dp.GetDefault();
         }
     }
 }
