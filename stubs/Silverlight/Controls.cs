@@ -380,6 +380,18 @@ namespace System.Windows.Controls
 
         protected virtual void OnHeaderChanged(object oldHeader, object newHeader) { }
 
+        /// <summary>A container that is itself headered takes a data item as its header, shown with the ItemTemplate.</summary>
+        protected override void PrepareContainerForItemOverride(DependencyObject element, object item)
+        {
+            base.PrepareContainerForItemOverride(element, item);
+            var container = element as HeaderedItemsControl;
+            if (container != null && container != item)
+            {
+                container.Header = item;
+                if (this.ItemTemplate != null) container.HeaderTemplate = this.ItemTemplate;
+            }
+        }
+
         private static void OnHeaderChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             ((HeaderedItemsControl)d).OnHeaderChanged(e.OldValue, e.NewValue);

@@ -11,6 +11,10 @@ namespace System.Windows
         public double Height { get; set; }
         public static Size Empty { get { return new Size(double.NegativeInfinity, double.NegativeInfinity); } }
         public bool IsEmpty { get { return this.Width < 0; } }
+        public static bool operator ==(Size a, Size b) { return a.Width == b.Width && a.Height == b.Height; }
+        public static bool operator !=(Size a, Size b) { return !(a == b); }
+        public override bool Equals(object o) { return o is Size && this == (Size)o; }
+        public override int GetHashCode() { return this.Width.GetHashCode() ^ this.Height.GetHashCode(); }
         public override string ToString() { return this.Width + "," + this.Height; }
     }
 
@@ -63,6 +67,10 @@ namespace System.Windows
         public double Top { get; set; }
         public double Right { get; set; }
         public double Bottom { get; set; }
+        public static bool operator ==(Thickness a, Thickness b) { return a.Left == b.Left && a.Top == b.Top && a.Right == b.Right && a.Bottom == b.Bottom; }
+        public static bool operator !=(Thickness a, Thickness b) { return !(a == b); }
+        public override bool Equals(object o) { return o is Thickness && this == (Thickness)o; }
+        public override int GetHashCode() { return this.Left.GetHashCode() ^ this.Top.GetHashCode() ^ this.Right.GetHashCode() ^ this.Bottom.GetHashCode(); }
     }
 
     public enum GridUnitType { Auto, Pixel, Star }

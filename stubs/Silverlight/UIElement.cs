@@ -444,6 +444,14 @@ namespace System.Windows
             return false;
         }
 
+        /// <summary>A DataContext change reaches the elements below that inherit it (their bindings listen).</summary>
+        internal override void OnPropertyChangedInternal(DependencyProperty dp, object oldValue, object newValue)
+        {
+            if (dp != DataContextProperty) return;
+            foreach (FrameworkElement child in this.VisualChildren.OfType<FrameworkElement>().ToList())
+                if (!child.HasLocalValue(DataContextProperty)) child.Changed(DataContextProperty, oldValue);
+        }
+
         private static void OnStyleChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             ((FrameworkElement)d).StyleValuesChanged((Style)e.OldValue, (Style)e.NewValue);
