@@ -21,7 +21,7 @@ namespace RalleLio.Silverlight.Controls
         public ContextMenu()
         {
             DefaultStyleKey = typeof(ContextMenu);
-            Orientation = Orientation.Vertical;
+            Orientation = Orientation.Horizontal;
         }
 
         #region Override Methods
@@ -186,9 +186,9 @@ namespace RalleLio.Silverlight.Controls
         protected override void OnItemsChanged(NotifyCollectionChangedEventArgs e)
         {
             base.OnItemsChanged(e);
-            // Every item must be a MenuItem or the cast throws; handlers are re-attached after
-            // each change so each item holds one.
-            foreach (MenuItem item in this.Items)
+            // Items that are not MenuItems, such as a "-" separator, get no handler; handlers
+            // are re-attached after each change so each item holds one.
+            foreach (MenuItem item in System.Linq.Enumerable.OfType<MenuItem>(this.Items))
             {
                 item.Click -= item_Click;
                 item.Click += item_Click;
