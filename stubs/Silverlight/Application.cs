@@ -61,6 +61,12 @@ namespace System.Windows
         private static bool dirty;
         private static bool running;
 
+        /// <summary>Counts the layout passes; within one pass an element measured again with the same room keeps its size.</summary>
+        internal static int Pass { get; private set; }
+
+        /// <summary>Whether the layout pass is measuring now (only then are sizes kept).</summary>
+        internal static bool Measuring { get; private set; }
+
         internal static void Invalidate() { dirty = true; }
 
         internal static void UpdateLayout()
@@ -76,16 +82,21 @@ namespace System.Windows
                     UIElement root = Application.Current.RootVisual;
                     root.Load(loaded);
                     foreach (Popup popup in OpenPopups.ToList()) if (popup.Child != null && popup.Child.IsLive()) popup.Child.Load(loaded);
-                    foreach (FrameworkElement element in loaded) element.RaiseLoaded();
                     Size size = Application.Current.Host.Content.Size;
+                    Pass++;
+                    Measuring = true;
                     root.Measure(size);
+                    Measuring = false;
                     root.Arrange(new Rect(0, 0, size.Width, size.Height));
                     foreach (Popup popup in OpenPopups.ToList())
                     {
                         if (popup.Child == null || !popup.Child.IsLive()) continue;
+                        Measuring = true;
                         popup.Child.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
+                        Measuring = false;
                         popup.Child.Arrange(new Rect(0, 0, popup.Child.DesiredSize.Width, popup.Child.DesiredSize.Height));
                     }
+                    foreach (FrameworkElement element in loaded) element.RaiseLoaded();
                     var changed = SizeChangedQueue.ToList();
                     SizeChangedQueue.Clear();
                     foreach (var c in changed) c.Item1.RaiseSizeChanged(c.Item2);
@@ -95,6 +106,7 @@ namespace System.Windows
             finally
             {
                 running = false;
+                Measuring = false;
             }
         }
     }

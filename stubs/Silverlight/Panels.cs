@@ -69,6 +69,9 @@ namespace System.Windows.Controls
         internal override IEnumerable<UIElement> VisualChildren { get { return this.children; } }
 
         internal override bool HitTestSelf { get { return this.Background != null; } }
+
+        /// <summary>A panel places its children itself: the base arranges none and takes the size it is given.</summary>
+        protected override Size ArrangeOverride(Size finalSize) { return finalSize; }
     }
 
     public class Canvas : Panel
@@ -169,38 +172,34 @@ namespace System.Windows.Controls
 
         private static int Span(UIElement child, DependencyProperty span, int start, int count) { return Math.Max(1, Math.Min(count - start, (int)child.GetValue(span))); }
 
-        /// <summary>Sizes the rows or columns: pixels, then Auto from the children, then stars share what is left.</summary>
-        private double[] Sizes(List<GridLength> defs, double available, bool columns, out double used)
+        /// <summary>Sizes the rows or columns: pixels, then Auto (and Star where the room is unbounded) from the children's desired sizes, then stars share what is left.</summary>
+        private double[] Sizes(List<GridLength> defs, double available, bool columns)
         {
             var sizes = new double[defs.Count];
             double fixedSum = 0, stars = 0;
             for (int i = 0; i < defs.Count; i++)
             {
                 if (defs[i].IsAbsolute) sizes[i] = defs[i].Value;
-                else if (defs[i].IsStar) { stars += defs[i].Value; continue; }
-                else
-                {
-                    foreach (UIElement child in this.Children)
-                    {
-                        int start = Cell(child, columns ? ColumnProperty : RowProperty, defs.Count);
-                        if (start == i && Span(child, columns ? ColumnSpanProperty : RowSpanProperty, start, defs.Count) == 1)
-                            sizes[i] = Math.Max(sizes[i], columns ? child.DesiredSize.Width : child.DesiredSize.Height);
-                    }
-                }
+                else if (defs[i].IsStar && !double.IsInfinity(available)) { stars += defs[i].Value; continue; }
+                else sizes[i] = this.Largest(i, defs.Count, columns);
                 fixedSum += sizes[i];
             }
-            double rest = double.IsInfinity(available) ? 0 : Math.Max(0, available - fixedSum);
-            for (int i = 0; i < defs.Count; i++)
-            {
-                if (!defs[i].IsStar) continue;
-                if (!double.IsInfinity(available)) sizes[i] = rest * defs[i].Value / stars;
-                else
-                    foreach (UIElement child in this.Children)
-                        if (Cell(child, columns ? ColumnProperty : RowProperty, defs.Count) == i)
-                            sizes[i] = Math.Max(sizes[i], columns ? child.DesiredSize.Width : child.DesiredSize.Height);
-            }
-            used = sizes.Sum();
+            for (int i = 0; i < defs.Count && stars > 0; i++)
+                if (defs[i].IsStar) sizes[i] = Math.Max(0, available - fixedSum) * defs[i].Value / stars;
             return sizes;
+        }
+
+        /// <summary>The largest desired size of the children that sit in one row or column alone.</summary>
+        private double Largest(int index, int count, bool columns)
+        {
+            double size = 0;
+            foreach (UIElement child in this.Children)
+            {
+                int start = Cell(child, columns ? ColumnProperty : RowProperty, count);
+                if (start == index && Span(child, columns ? ColumnSpanProperty : RowSpanProperty, start, count) == 1)
+                    size = Math.Max(size, columns ? child.DesiredSize.Width : child.DesiredSize.Height);
+            }
+            return size;
         }
 
         private List<GridLength> Columns()
@@ -215,29 +214,31 @@ namespace System.Windows.Controls
 
         private static double Sum(double[] sizes, int start, int span) { return sizes.Skip(start).Take(span).Sum(); }
 
+        /// <summary>The room a child is measured in: known where its cells have pixel sizes (or shared stars), else unbounded.</summary>
+        private static double Room(List<GridLength> defs, double available, int start, int span)
+        {
+            if (defs.Skip(start).Take(span).Any(d => d.IsAuto || (d.IsStar && double.IsInfinity(available)))) return double.PositiveInfinity;
+            double pixels = defs.Where(d => d.IsAbsolute).Sum(d => d.Value), stars = defs.Where(d => d.IsStar).Sum(d => d.Value);
+            if (defs.Any(d => d.IsAuto) && defs.Skip(start).Take(span).Any(d => d.IsStar)) return double.PositiveInfinity;
+            return defs.Skip(start).Take(span).Sum(d => d.IsAbsolute ? d.Value : Math.Max(0, available - pixels) * d.Value / stars);
+        }
+
         protected override Size MeasureOverride(Size availableSize)
         {
             List<GridLength> cols = this.Columns(), rows = this.Rows();
-            foreach (UIElement child in this.Children) child.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
-            double width, height;
-            double[] w = this.Sizes(cols, availableSize.Width, true, out width);
-            double[] h = this.Sizes(rows, availableSize.Height, false, out height);
             foreach (UIElement child in this.Children)
             {
                 int c = Cell(child, ColumnProperty, cols.Count), r = Cell(child, RowProperty, rows.Count);
-                child.Measure(new Size(Sum(w, c, Span(child, ColumnSpanProperty, c, cols.Count)), Sum(h, r, Span(child, RowSpanProperty, r, rows.Count))));
+                child.Measure(new Size(Room(cols, availableSize.Width, c, Span(child, ColumnSpanProperty, c, cols.Count)), Room(rows, availableSize.Height, r, Span(child, RowSpanProperty, r, rows.Count))));
             }
-            if (!double.IsInfinity(availableSize.Width) && cols.Any(x => x.IsStar)) width = this.Sizes(cols, double.PositiveInfinity, true, out width).Sum();
-            if (!double.IsInfinity(availableSize.Height) && rows.Any(x => x.IsStar)) height = this.Sizes(rows, double.PositiveInfinity, false, out height).Sum();
-            return new Size(width, height);
+            return new Size(this.Sizes(cols, double.PositiveInfinity, true).Sum(), this.Sizes(rows, double.PositiveInfinity, false).Sum());
         }
 
         protected override Size ArrangeOverride(Size finalSize)
         {
             List<GridLength> cols = this.Columns(), rows = this.Rows();
-            double width, height;
-            double[] w = this.Sizes(cols, finalSize.Width, true, out width);
-            double[] h = this.Sizes(rows, finalSize.Height, false, out height);
+            double[] w = this.Sizes(cols, finalSize.Width, true);
+            double[] h = this.Sizes(rows, finalSize.Height, false);
             for (int i = 0; i < this.columnDefinitions.Count; i++) this.columnDefinitions[i].ActualWidth = w[i];
             for (int i = 0; i < this.rowDefinitions.Count; i++) this.rowDefinitions[i].ActualHeight = h[i];
             foreach (UIElement child in this.Children)

@@ -26,6 +26,8 @@ namespace System.Windows
 
         private bool isLoaded;
         internal Size unclippedDesiredSize;
+        private int measuredPass = -1;
+        private Size measuredRoom;
 
         public event MouseButtonEventHandler MouseLeftButtonDown;
         public event MouseButtonEventHandler MouseLeftButtonUp;
@@ -86,6 +88,9 @@ namespace System.Windows
                 this.DesiredSize = this.unclippedDesiredSize = new Size();
                 return;
             }
+            if (LayoutManager.Measuring && this.measuredPass == LayoutManager.Pass && this.measuredRoom == availableSize) return;
+            this.measuredPass = LayoutManager.Pass;
+            this.measuredRoom = availableSize;
             Size desired = this.MeasureCore(availableSize);
             this.unclippedDesiredSize = desired;
             this.DesiredSize = new Size(Math.Max(0, Math.Min(desired.Width, availableSize.Width)), Math.Max(0, Math.Min(desired.Height, availableSize.Height)));
