@@ -1229,7 +1229,7 @@ namespace RalleLio.Silverlight.Controls
         private void headerElement_MouseEnter(object sender, MouseEventArgs e)
         {
             // Hovering can only expand the item. Leaving the header never collapses it.
-            if (this.NavigationPane.ExpandType == ItemExpandType.HoverEnter)
+            if (this.NavigationPane.ExpandType == ItemExpandType.AutoExpand)
             {
                 IsExpanded = true;
             }

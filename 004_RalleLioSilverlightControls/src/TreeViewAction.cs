@@ -2,7 +2,7 @@ using System.Windows;
 using System.Windows.Controls.Primitives;
 using System.Windows.Controls;
 using System.Windows.Automation.Peers;
-using RalleLioUtilities;
+using RalleLio.Silverlight.Utilities;
 
 namespace RalleLio.Silverlight.Controls
 {
