@@ -1278,7 +1278,7 @@ namespace RalleLio.Silverlight.Controls
             }
             else
             {
-                // For any expand type other than DoubleClick, a single press toggles. HoverEnter
+                // For any expand type other than DoubleClick, a single press toggles. AutoExpand
                 // items also toggle when pressed.
                 IsExpanded = !IsExpanded;
             }
