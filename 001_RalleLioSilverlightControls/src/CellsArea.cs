@@ -4,12 +4,8 @@ using System.Collections.Generic;
 
 using System.Windows;
 using System.Windows.Controls;
-using RalleLio.Silverlight.Shape;
-using RalleLio.Silverlight.ThemeColors;
 using System.Windows.Media;
 using System.Windows.Input;
-using RalleLio.Silverlight.Editors;
-using RalleLio.Silverlight.Menu;
 using System.Windows.Browser;
 
 namespace RalleLio.Silverlight.Controls
@@ -152,7 +148,7 @@ namespace RalleLio.Silverlight.Controls
                 case GridCellDataSource.Virtual:
                     {
                         gridHost.OnCellValueNeeded(rowItem, columnItem, out rtrnValue);
-                        if (rtrnValue == null && gridHost.BindingState == GridBindingState.BoundPivot)
+                        if (rtrnValue == null && gridHost.BindingState == GridBindingState.UnboundFieldsDefined)
                         {
                             if (rowItem.IsTotal || columnItem.IsTotal)
                             {
@@ -565,9 +561,9 @@ namespace RalleLio.Silverlight.Controls
 				}
 				else
 				{
-					if (gridHost.BindingState == GridBindingState.Bound)
+					if (gridHost.BindingState == GridBindingState.AutoBoundFieldsDefined)
 						return GridCellDataSource.DataBound;
-					if (gridHost.BindingState == GridBindingState.BoundPivot)
+					if (gridHost.BindingState == GridBindingState.UnboundFieldsDefined)
 						return GridCellDataSource.DataBoundPivot;
 					return GridCellDataSource.NotSet;
 				}
@@ -1240,7 +1236,7 @@ namespace RalleLio.Silverlight.Controls
 				RenderedElement re = rmRowDetails.Query(rowitem);
 				if (re != null)
 				{
-					fe = re.Element;
+					fe = (FrameworkElement)re.Element;
 					// Details elements sit one pixel below the row edge. The stored Y is compared
 					// with that offset so an unchanged element is not moved.
 					if (re.X != rect.X || re.Y != rect.Y + 1 || re.Width != rect.Width || re.Height != rect.Height)
@@ -1546,15 +1542,15 @@ namespace RalleLio.Silverlight.Controls
 							bool selected = false;
 							if (!colItemSelected && !rowItemSelected)
 							{
-								long hashKey = DataGrid.ComputeHash(colitem, rowitem);
+								long cellHashKey = DataGrid.ComputeHash(colitem, rowitem);
 								// A child cell of a merge reports selection through its anchor's
 								// key, so the whole merged block looks selected when its anchor is
 								// selected.
 								if (rowColitemMerged != null)
 								{
-									hashKey = DataGrid.ComputeHash(rowColitemMerged.ColItem, rowColitemMerged.RowItem);
+									cellHashKey = DataGrid.ComputeHash(rowColitemMerged.ColItem, rowColitemMerged.RowItem);
 								}
-								if (hashSelectedCells.ContainsKey(hashKey))
+								if (hashSelectedCells.ContainsKey(cellHashKey))
 								{
 									SelectCell = true;
 									allCellsSelected = true;
@@ -1741,7 +1737,7 @@ namespace RalleLio.Silverlight.Controls
 									rge.HorizontalCellBordersBrush = this.gridHost.HorizontalGridlinesBrush;
 								if (!rColIsGrouping)
 								{
-									if (GridLinesDisplayMode.DISPLAY_COLUMN_LINES == this.gridHost.GridLinesDisplayMode || GridLinesDisplayMode.DISPLAY_BOTH_COLUMN_AND_ROW_LINES == this.gridHost.GridLinesDisplayMode)
+									if (GridLinesDisplayMode.Vertical == this.gridHost.GridLinesDisplayMode || GridLinesDisplayMode.Both == this.gridHost.GridLinesDisplayMode)
 										rge.VerticalCellBordersVisibility = Visibility.Visible;
 									else
 										rge.VerticalCellBordersVisibility = Visibility.Collapsed;
@@ -1749,7 +1745,7 @@ namespace RalleLio.Silverlight.Controls
 								else
 									rge.VerticalCellBordersVisibility = Visibility.Collapsed;
 
-								if (GridLinesDisplayMode.DISPLAY_ROW_LINES == this.gridHost.GridLinesDisplayMode || GridLinesDisplayMode.DISPLAY_BOTH_COLUMN_AND_ROW_LINES == this.gridHost.GridLinesDisplayMode)
+								if (GridLinesDisplayMode.Horizontal == this.gridHost.GridLinesDisplayMode || GridLinesDisplayMode.Both == this.gridHost.GridLinesDisplayMode)
 									rge.HorizontalCellBordersVisibility = Visibility.Visible;
 								else
 									rge.HorizontalCellBordersVisibility = Visibility.Collapsed;

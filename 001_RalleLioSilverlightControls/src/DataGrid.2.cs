@@ -11,10 +11,7 @@ using System.Windows.Documents;
 using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using System.Windows.Browser;
-using Menu = RalleLio.Silverlight.Menu.Menu;
-using RalleLio.Silverlight.Menu;
 using RalleLio.Silverlight.Utilities;
-using RalleLio.Silverlight.Editors;
 
 
 namespace RalleLio.Silverlight.Controls
@@ -118,7 +115,7 @@ namespace RalleLio.Silverlight.Controls
                     this.SetupTotals(this.ColumnsHierarchy, this.hashRefItems);
                 if (this.PivotRowsTotalsEnabled)
                     this.SetupTotals(this.RowsHierarchy, this.hashRefItems);
-                bindingState = GridBindingState.BoundPivot;
+                bindingState = GridBindingState.UnboundFieldsDefined;
             }
             else if (this.isGroupingEnabled && this.groupingColumns.Count > 0)
             {
@@ -215,7 +212,7 @@ namespace RalleLio.Silverlight.Controls
                         hi2.BoundFieldIndex = gridRow;
                     }
                 }
-                bindingState = GridBindingState.Bound;
+                bindingState = GridBindingState.AutoBoundFieldsDefined;
             }
             else
             {
@@ -249,14 +246,14 @@ namespace RalleLio.Silverlight.Controls
                                 // gives labels 1, 2, 3.
                                 HierarchyItem item = coll.Add(++addedItems + "");
                                 item.BoundFieldIndex = gridRow;
-                                if (this.ak != null)
-                                    this.ak(this, new BoundFieldEventArgs(item, null,this));
+                                if (this.BindField != null)
+                                    this.BindField(this, new BoundFieldEventArgs(item, null,this));
                             }
                         }
                     }
                 }
 
-                bindingState = GridBindingState.Bound;
+                bindingState = GridBindingState.AutoBoundFieldsDefined;
             }
             TimeSpan span = DateTime.Now - dtStart;
             this.RowsHierarchy.UpdateVisibleLeaves();
@@ -404,8 +401,8 @@ namespace RalleLio.Silverlight.Controls
                 {
                     item.BoundFieldIndex = 0;
                     item.ContentType = this.DataConnection.DataType;
-                    if (this.ak != null)
-                        this.ak(this, new BoundFieldEventArgs(item, columnBoundField, this));
+                    if (this.BindField != null)
+                        this.BindField(this, new BoundFieldEventArgs(item, columnBoundField, this));
                     return;
                 }
             }
@@ -423,8 +420,8 @@ namespace RalleLio.Silverlight.Controls
             {
                 item.BoundFieldIndex = ii;
                 item.ContentType = propertyInfos[ii].PropertyType;
-                if (this.ak != null)
-                    this.ak(this, new BoundFieldEventArgs(item, columnBoundField, this));
+                if (this.BindField != null)
+                    this.BindField(this, new BoundFieldEventArgs(item, columnBoundField, this));
             }
         }
 
@@ -598,8 +595,8 @@ namespace RalleLio.Silverlight.Controls
                 summaryItem.boundField = vf;
                 this.ApplyBoundFieldProperties(vf, summaryItem);
                 this.AddSourceRecordToPivotItem(summaryItem, tableRow);
-                if (this.ak != null)
-                    this.ak(this, new BoundFieldEventArgs(summaryItem,summaryItem.boundField, this));
+                if (this.BindField != null)
+                    this.BindField(this, new BoundFieldEventArgs(summaryItem,summaryItem.boundField, this));
             }
         }
 

@@ -344,7 +344,7 @@ namespace RalleLio.Silverlight.Controls
         /// SelectionBorderBrush Dependency Property
         /// </summary>
         public static readonly DependencyProperty SelectionBorderBrushProperty =
-            DependencyProperty.Register("SelectionBorderBackground", typeof(Brush), typeof(DataGrid),
+            DependencyProperty.Register("SelectionBorderBrush", typeof(Brush), typeof(DataGrid),
                 new PropertyMetadata(null));
 
         /// <summary>
@@ -699,17 +699,6 @@ namespace RalleLio.Silverlight.Controls
 
         #region events
 
-        public delegate void GridToolTipEventHandler(object sender, ToolTipEventArgs e);
-        public delegate void HierarchyItemEventHandler(object sender, HierarchyItemEventArgs e);
-        public delegate void HierarchyItemCancelEventHandler(object sender, HierarchyItemCancelEventArgs e);
-        public delegate void HierarchyItemDragEventHandler(object sender, HierarchyItemDragEventArgs e);
-        public delegate void HierarchyItemDragCancelEventHandler(object sender, HierarchyItemDragCancelEventArgs e);
-        public delegate void GridCellEditorActivateEventHandler(object sender, CellEditorActivateEventArgs e);
-        public delegate void GridCellEventHandler(object sender, GridCellEventArgs e);
-        public delegate void GridCellCancelEventHandler(object sender, GridCellCancelEventArgs e);
-        public delegate void GridCellMouseEventHandler(object sender, GridCellMouseEventArgs e);
-        public delegate void GridCellValueNeededEventHandler(object sender, GridCellValueNeededEventArgs e);
-        public delegate void GridBindField(object sender, GridBindFieldEventArgs e);
         
         public event GridToolTipEventHandler ToolTipShow;
 

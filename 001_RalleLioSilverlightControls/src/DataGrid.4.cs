@@ -9,12 +9,6 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Windows.Markup;
 using System.Windows.Browser;
-using RalleLio.WPF;
-using RalleLio.Utilities;
-using RalleLio.Editors;
-#if RALLELIO_SILVERLIGHT
-using RalleLio.Silverlight.Editors;
-#endif
 
 namespace RalleLio.Silverlight.Controls
 {
@@ -63,22 +57,22 @@ namespace RalleLio.Silverlight.Controls
 		}
 		protected internal virtual void OnHierarchyItemDragEnded(HierarchyItemDragEventArgs args)
 		{
-			if (ItemDragEnded != null)
-				ItemDragEnded(this, args);
+			if (HierarchyItemDragEnded != null)
+				HierarchyItemDragEnded(this, args);
 		}
 		protected internal virtual void OnHierarchyItemDragStarted(HierarchyItemDragEventArgs args){
-			if (ItemDragStarted != null)
-				ItemDragStarted(this, args);
+			if (HierarchyItemDragStarted != null)
+				HierarchyItemDragStarted(this, args);
 		}
 		protected internal virtual void OnHierarchyItemDragStarting(HierarchyItemDragCancelEventArgs args)
 		{	
-			if (ItemDragStarting != null)
-				ItemDragStarting(this, args);
+			if (HierarchyItemDragStarting != null)
+				HierarchyItemDragStarting(this, args);
 		}
 		protected internal virtual void OnHierarchyItemDragEnding(HierarchyItemDragCancelEventArgs args)
 		{
-			if (ItemDragEnding != null)
-				ItemDragEnding(this, args);
+			if (HierarchyItemDragEnding != null)
+				HierarchyItemDragEnding(this, args);
 		}
 		protected internal virtual void OnHierarchyItemExpanding(HierarchyItemCancelEventArgs args)
 		{
@@ -117,8 +111,8 @@ namespace RalleLio.Silverlight.Controls
 			if (args == null || (args.RowItem == null && args.ColumnItem == null))
 				return;
 			this.isTooltipCursorChange = true;
-			if (this.ToolTipShown != null)
-				ToolTipShown(this, args);
+			if (this.ToolTipShow != null)
+				ToolTipShow(this, args);
 			this.gridToolTip.Visibility = Visibility.Collapsed;
 			this.gridToolTip.Visibility = Visibility.Collapsed;
 			Point localPosition = this.currentPosition;
@@ -723,6 +717,65 @@ namespace RalleLio.Silverlight.Controls
 		{
 			base.OnKeyUp(e);
 			
+		}
+		/// <summary>
+		/// Handles the keys of the grid while no cell editor is open. An arrow key moves the selected
+		/// cell from the keyboard range start; with Shift it moves the range end and the cells between
+		/// the start and the end are selected. With AllowPaste, Ctrl+V pastes into the selected cells.
+		/// A handled key is marked Handled.
+		/// </summary>
+		private void HandleKeyboardEvent(KeyEventArgs e)
+		{
+			if (this.activeEditor.Editor != null)
+				return;
+			bool isShift = (Keyboard.Modifiers & ModifierKeys.Shift) == ModifierKeys.Shift;
+			bool isControl = (Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control;
+			if (isControl && e.Key == Key.V)
+			{
+				if (this.allowPaste)
+				{
+					this.PasteDataFromClipBoard(e);
+					e.Handled = true;
+				}
+				return;
+			}
+			GridCell startCell = this.cellKBRangeSelectionStart;
+			GridCell fromCell = (isShift && this.multipleSelectionEnabled) ? this.cellKBRangeSelectionEnd : startCell;
+			if (fromCell == null)
+				return;
+			GridCell toCell;
+			switch (e.Key)
+			{
+				case Key.Up:
+					toCell = this.CellsArea.GetCellAbove(fromCell);
+					break;
+				case Key.Down:
+					toCell = this.CellsArea.GetCellBelow(fromCell);
+					break;
+				case Key.Left:
+					toCell = this.CellsArea.GetCellLeft(fromCell);
+					break;
+				case Key.Right:
+					toCell = this.CellsArea.GetCellRight(fromCell);
+					break;
+				default:
+					return;
+			}
+			e.Handled = true;
+			if (toCell == null)
+				return;
+			this.ClearSelection();
+			if (isShift && this.multipleSelectionEnabled)
+			{
+				this.SelectAllCellsInArea(startCell, toCell);
+				this.cellKBRangeSelectionStart = startCell;
+				this.cellKBRangeSelectionEnd = toCell;
+			}
+			else
+			{
+				this.CellsArea.SelectCell(toCell.RowItem, toCell.ColumnItem);
+			}
+			this.EnsureVisible(toCell);
 		}
 		private void PasteDataFromClipBoard(KeyEventArgs e)
 		{

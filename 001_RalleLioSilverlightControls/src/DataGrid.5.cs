@@ -3,10 +3,6 @@ using System.Collections.Generic;
 using System.Collections;
 using System.Windows;
 using System.Windows.Controls;
-using Editors;
-using Menu;
-using RalleLioUtilities;
-using RalleLio.Utilities;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using System.Windows.Input;
@@ -27,45 +23,13 @@ namespace RalleLio.Silverlight.Controls
           DependencyProperty.Register("ItemsSource", typeof(IEnumerable), typeof(DataGrid), null);
 
         /// <summary>
-        /// Identifies the VerticalGridlinesBrush DependencyProperty.
+        /// Gets or sets the collection the grid takes its data from.
         /// </summary>
-        /// <value>The VerticalGridlinesBrush DependencyProperty</value>
-        public static DependencyProperty VerticalGridlinesBrushProperty =
-              DependencyProperty.Register("VerticalGridlinesBrush", typeof(Brush), typeof(DataGrid),
-               null);
-
-        /// <summary>
-        /// Identifies the HorizontalGridlinesBrush DependencyProperty.
-        /// </summary>
-        /// <value>The HorizontalGridlinesBrush DependencyProperty</value>
-        public static DependencyProperty HorizontalGridlinesBrushProperty =
-              DependencyProperty.Register("HorizontalGridlinesBrush", typeof(Brush), typeof(DataGrid),
-               null);
-
-        /// <summary>
-        /// Identifies the SelectionBorderBrush DependencyProperty.
-        /// </summary>
-        /// <value>The SelectionBorderBrush DependencyProperty</value>
-        public static DependencyProperty SelectionBorderBrushProperty =
-              DependencyProperty.Register("SelectionBorderBrush", typeof(Brush), typeof(DataGrid),
-               null);
-
-
-        /// <summary>
-        /// Identifies the CellsAreaBackground DependencyProperty.
-        /// </summary>
-        /// <value>The CellsAreaBackground DependencyProperty</value>
-        public static DependencyProperty CellsAreaBackgroundProperty =
-              DependencyProperty.Register("CellsAreaBackground", typeof(Brush), typeof(DataGrid),
-               null);
-
-        /// <summary>
-        /// Identifies the AutoGenerateColumns DependencyProperty.
-        /// </summary>
-        /// <value>The AutoGenerateColumns DependencyProperty</value>
-        public static readonly DependencyProperty AutoGenerateColumnsProperty =
-              DependencyProperty.Register("AutoGenerateColumns", typeof(bool), typeof(DataGrid),
-               null);
+        public IEnumerable ItemsSource
+        {
+            get { return (IEnumerable)GetValue(ItemsSourceProperty); }
+            set { SetValue(ItemsSourceProperty, value); }
+        }
 
 
 

@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Threading;
-using RalleLio.Utilities;
 using System.Windows.Browser;
 
 namespace RalleLio.Silverlight.Controls

@@ -10,7 +10,6 @@ using System.Windows.Data;
 using System.Windows.Interop;
 using System.Windows.Graphics;
 using System.Windows.Browser;
-using RalleLio.Utilities;
 
 namespace RalleLio.Silverlight.Controls
 {
@@ -38,7 +37,7 @@ namespace RalleLio.Silverlight.Controls
             if (colResizeState == COL_RESIZE_STATES.READY_RESIZE)
             {
                 colResizeState = COL_RESIZE_STATES.RESIZING;                
-                UpdateCursor(this.isHorizontalResize ? CURSOR_TYPE.SizeWE : CURSOR_TYPE.SizeNS);
+                UpdateCursor(this.isHorizontalResize ? CURSOR_TYPE.COLUMN_RESIZE : CURSOR_TYPE.ROW_RESIZE);
                 RefreshMouseCursor();                
 
                 return;
@@ -347,10 +346,10 @@ namespace RalleLio.Silverlight.Controls
             GridCell cell = new GridCell(rowItem, colItem, this.CellsArea);
 
             // Activation handlers can veto the editor before CellBeginEdit is raised.
-            if (this.s != null)
+            if (this.CellEditorActivate != null)
             {
                 EditorActivationCancelEventArgs args = new EditorActivationCancelEventArgs(cell, activationFlag, keyArgs);
-                this.s(this, args);
+                this.CellEditorActivate(this, args);
 
                 if (args.Cancel)
                 {
@@ -393,9 +392,9 @@ namespace RalleLio.Silverlight.Controls
                 this.cellsArea.lastEditCellHash = ComputeHash(colItem, rowItem);
             }
             this.RefreshInternal();
-            if (this.t != null)
+            if (this.CellEditorActivated != null)
             {
-                this.t(this, new GridCellEventArgs(cell));
+                this.CellEditorActivated(this, new GridCellEventArgs(cell));
             }
         }
         private void EnsureEditorFocus()
@@ -461,10 +460,10 @@ namespace RalleLio.Silverlight.Controls
             {
                 return false;
             }
-            if (this.u != null)
+            if (this.CellEditorDeActivate != null)
             {
                 EditorActivationCancelEventArgs e = new EditorActivationCancelEventArgs(activeEditor.Cell, deactivationFlag, keyArgs);
-                this.u(this, e);
+                this.CellEditorDeActivate(this, e);
                 if (e.Cancel)
                 {
                     return false;
@@ -540,9 +539,9 @@ namespace RalleLio.Silverlight.Controls
                 }                
             }
             UnWireEditorFocusEvents();
-            if (this.v != null)
+            if (this.CellEditorDeActivated != null)
             {
-                this.v(this, new GridCellEventArgs(currentCell));
+                this.CellEditorDeActivated(this, new GridCellEventArgs(currentCell));
             }
 
             // The editor reference is cleared last, so the handlers above can still reach the cell
@@ -629,7 +628,7 @@ namespace RalleLio.Silverlight.Controls
                 if (item.IsColumnsHierarchyItem)
                 {
                     /* not allowed to select columns */
-                    if (this.selectionMode == SELECTION_MODE.ROW_SELECT)
+                    if (this.selectionMode == SELECTION_MODE.FULL_ROW_SELECT)
                     {
                         internalSelectMode = INTERNAL_SELECT_MODE.NO_SELECT;
                         return;
@@ -663,7 +662,7 @@ namespace RalleLio.Silverlight.Controls
                 this.internalSelectMode = INTERNAL_SELECT_MODE.CELLS_SELECT;
                 // A click in the cell area is promoted to a whole row or column when the selection
                 // mode requires it.
-                if (this.selectionMode == SELECTION_MODE.ROW_SELECT)
+                if (this.selectionMode == SELECTION_MODE.FULL_ROW_SELECT)
                 {
                     this.internalSelectMode = INTERNAL_SELECT_MODE.ROW_SELECT;
                 }

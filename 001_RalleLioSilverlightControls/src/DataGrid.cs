@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Shapes;
 using System.Windows.Threading;
 
-using RalleLio.Utilities;
 using System.Windows.Automation;
 using System.Windows.Resources;
 
@@ -188,7 +187,7 @@ namespace RalleLio.Silverlight.Controls {
         // this is used by left, right and center buttons, for panning.
         //
         private int offsetX, offsetY;
-        private COL_RESIZE_STATES colResizeState = COL_RESIZE_STATES.NONE;
+        private COL_RESIZE_STATES colResizeState = COL_RESIZE_STATES.NO_RESIZE;
         internal HierarchyItem resizingItem;
         private INTERNAL_SELECT_MODE internalSelectMode;
         private RowsHierarchy rowsHierarchy;
@@ -574,6 +573,86 @@ namespace RalleLio.Silverlight.Controls {
         }
 
         /// <summary>
+        /// Builds the filter the dialog describes and puts it in place of the item's earlier filter
+        /// (the index in the window's Tag), then closes the dialog and redraws the grid. A condition
+        /// left at "Select..." is skipped, its operator is the entry index less one, and the AND/OR
+        /// choice joins the second condition to the first. With no condition chosen the item's
+        /// filter is removed.
+        /// </summary>
+        private void btnFilterWindowOk_Click(object sender, RoutedEventArgs e) {
+            HierarchyItem filterItem = (HierarchyItem)textBlockFilterBy.Tag;
+            string[] windowTag = filteringWindow.Tag.ToString().Split(';');
+            int idx = int.Parse(windowTag[0]);
+            Type dataType = Type.GetType(windowTag[1]);
+            FilterOperator filterOperator = radioButtonFilterAND.IsChecked == true ? FilterOperator.AND : FilterOperator.OR;
+            ComboBox[] comboBoxes = new ComboBox[] { comboBoxFilters1, comboBoxFilters2 };
+            TextBox[] textBoxes = new TextBox[] { textBoxValue1, textBoxValue2 };
+            DateTimeEditor[] dateTimeEditors = new DateTimeEditor[] { dateTimeEditorValue1, dateTimeEditorValue2 };
+
+            IFilterBase filter;
+            int filtersCount;
+            if (dataType == typeof(DateTime) || dataType == typeof(DateTime?)) {
+                FilterGroup<DateTime?> dateTimeFilterGroup = new FilterGroup<DateTime?>();
+                for (int i = 0; i < 2; i++) {
+                    if (comboBoxes[i].SelectedIndex > 0) {
+                        DateTimeFilter dateTimeFilter = new DateTimeFilter();
+                        dateTimeFilter.ComparisonOperator = (DateTimeComparisonOperator)(comboBoxes[i].SelectedIndex - 1);
+                        dateTimeFilter.Value = dateTimeEditors[i].Value;
+                        dateTimeFilterGroup.AddFilter(dateTimeFilter, filterOperator);
+                    }
+                }
+                filter = dateTimeFilterGroup;
+                filtersCount = dateTimeFilterGroup.FiltersCount;
+            } else if (dataType == typeof(double) || dataType == typeof(double?)) {
+                FilterGroup<double?> numericFilterGroup = new FilterGroup<double?>();
+                for (int i = 0; i < 2; i++) {
+                    if (comboBoxes[i].SelectedIndex > 0) {
+                        NumericFilter numericFilter = new NumericFilter();
+                        numericFilter.ComparisonOperator = (NumericComparisonOperator)(comboBoxes[i].SelectedIndex - 1);
+                        double value;
+                        if (double.TryParse(textBoxes[i].Text, out value)) {
+                            numericFilter.Value = value;
+                        }
+                        numericFilterGroup.AddFilter(numericFilter, filterOperator);
+                    }
+                }
+                filter = numericFilterGroup;
+                filtersCount = numericFilterGroup.FiltersCount;
+            } else {
+                FilterGroup<string> stringFilterGroup = new FilterGroup<string>();
+                for (int i = 0; i < 2; i++) {
+                    if (comboBoxes[i].SelectedIndex > 0) {
+                        StringFilter stringFilter = new StringFilter();
+                        stringFilter.ComparisonOperator = (StringFilterComparisonOperator)(comboBoxes[i].SelectedIndex - 1);
+                        stringFilter.Value = textBoxes[i].Text;
+                        stringFilterGroup.AddFilter(stringFilter, filterOperator);
+                    }
+                }
+                filter = stringFilterGroup;
+                filtersCount = stringFilterGroup.FiltersCount;
+            }
+
+            // Filters for a column item are kept in the rows hierarchy, and the reverse for a row
+            // item.
+            Hierarchy hierarchy = filterItem.IsColumnsHierarchyItem ? this.RowsHierarchy : this.ColumnsHierarchy;
+            HierarchyItemFilter hif = new HierarchyItemFilter();
+            hif.Item = filterItem;
+            hif.Filter = filter;
+            if (filtersCount == 0) {
+                if (idx != -1) {
+                    hierarchy.Filters.RemoveAt(idx);
+                }
+            } else if (idx != -1) {
+                hierarchy.Filters[idx] = hif;
+            } else {
+                hierarchy.Filters.Add(hif);
+            }
+
+            filteringWindow.Hide();
+            RefreshInternal();
+        }
+
+        /// <summary>
         /// Closes the dialog without changing any filter, then redraws the grid.
         /// </summary>
         private void btnFilterWindowCancel_Click(object sender, RoutedEventArgs e) {
@@ -625,5 +704,63 @@ namespace RalleLio.Silverlight.Controls {
             }
         }
         #endregion Utilities
+        //-------------------------------------------------------------------
+        #region Data Binding Properties
+        //-------------------------------------------------------------------
+        /// <summary>
+        /// Gets the state of the data binding operations for this grid.
+        /// </summary>
+        public GridBindingState BindingState {
+            get { return this.bindingState; }
+        }
+
+        /// <summary>
+        /// Gets or sets the connection through which the grid reads the records of its ItemsSource.
+        /// </summary>
+        internal GridDataConnection DataConnection {
+            get;
+            set;
+        }
+
+        /// <summary>
+        /// Gets or sets a value indicating whether the bound rows are grouped by the GroupingColumns.
+        /// </summary>
+        public bool GroupingEnabled {
+            get { return this.isGroupingEnabled; }
+            set { this.isGroupingEnabled = value; }
+        }
+
+        /// <summary>
+        /// Gets the fields the bound rows are grouped by, outermost first.
+        /// </summary>
+        public BoundItemsCollection<BoundField> GroupingColumns {
+            get { return this.groupingColumns; }
+        }
+
+        /// <summary>
+        /// Gets or sets a value indicating whether the pivot value fields are placed on the rows
+        /// instead of the columns.
+        /// </summary>
+        public bool PivotValuesOnRows {
+            get { return this._pivotValuesOnRows; }
+            set { this._pivotValuesOnRows = value; }
+        }
+
+        /// <summary>
+        /// Gets or sets a value indicating whether the pivot rows get total rows.
+        /// </summary>
+        public bool PivotRowsTotalsEnabled {
+            get;
+            set;
+        }
+
+        /// <summary>
+        /// Gets or sets a value indicating whether the pivot columns get total columns.
+        /// </summary>
+        public bool PivotColumnsTotalsEnabled {
+            get;
+            set;
+        }
+        #endregion Data Binding Properties
     }
 }

@@ -1,8 +1,3 @@
-using RalleLio.Silverlight.Controls.Editors;
-using RalleLio.Silverlight.Controls.Editors.Interfaces;
-using RalleLio.Silverlight.Controls.Enums;
-using RalleLio.Silverlight.Controls.Editors.Enums;
-
 namespace RalleLio.Silverlight.Controls {
     /// <summary>
     /// Represents a hierarchy item the filter is applied to

@@ -2,9 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using RalleLio.Silverlight.ThemeManagement;
-using RalleLio.Silverlight.Controls.Themes;
-using RalleLio.Silverlight.Controls.Editors.Interfaces;
 using RalleLio.Silverlight.Utilities;
 
 

@@ -638,6 +638,108 @@ namespace RalleLio.Silverlight.Controls
 			this.RefreshInternal();
 		}
 
+		/// <summary>
+		/// Starts dragging the given header item when its hierarchy allows drag and drop and the
+		/// item is neither fixed nor a grouping column; HierarchyItemDragStarting can cancel it. The
+		/// drag element shows the item's text under the cursor until the drag ends.
+		/// </summary>
+		void BeginDrag(HierarchyItem item)
+		{
+			if (item == null || !item.Hierarchy.AllowDragDrop || item.Fixed || this.columnsHierarchy.IsGroupingColumn(item))
+			{
+				this.canDrag = false;
+				return;
+			}
+			HierarchyItemDragCancelEventArgs args = new HierarchyItemDragCancelEventArgs(item);
+			this.OnHierarchyItemDragStarting(args);
+			if (args.Cancel)
+			{
+				this.canDrag = false;
+				return;
+			}
+			this.draggingItem = item;
+			this.lastDragItem = null;
+			this.dragElement.Content = item.Text;
+			this.dragElement.Width = item.Width;
+			this.dragElement.Height = item.Height;
+			this.dragElement.SetValue(Canvas.LeftProperty, this.currentPosition.X);
+			this.dragElement.SetValue(Canvas.TopProperty, this.currentPosition.Y);
+			this.dragElement.Visibility = Visibility.Visible;
+			this.OnHierarchyItemDragStarted(new HierarchyItemDragEventArgs(item));
+		}
+
+		/// <summary>
+		/// Gets the rendered order of the collection the item belongs to: the items or the summary
+		/// items of its parent item, or of its hierarchy for a top level item.
+		/// </summary>
+		List<HierarchyItem> GetSiblingItems(HierarchyItem item)
+		{
+			HierarchyItemsCollection items = item.ParentItem != null ? item.ParentItem.Items : item.Hierarchy.Items;
+			HierarchyItemsCollection summaryItems = item.ParentItem != null ? item.ParentItem.SummaryItems : item.Hierarchy.SummaryItems;
+			return items.ItemsRendered.Contains(item) ? items.ItemsRendered : summaryItems.ItemsRendered;
+		}
+
+		/// <summary>
+		/// An item being dragged can be dropped only on another, not fixed, item among its siblings.
+		/// </summary>
+		bool CanDrop(HierarchyItem item)
+		{
+			if (this.draggingItem == null || item == null || item == this.draggingItem || item.Fixed)
+			{
+				return false;
+			}
+			if (item.Hierarchy != this.draggingItem.Hierarchy || item.ParentItem != this.draggingItem.ParentItem)
+			{
+				return false;
+			}
+			return GetSiblingItems(item) == GetSiblingItems(this.draggingItem);
+		}
+
+		/// <summary>
+		/// Ends the drag. Dropped on a sibling, the dragged item moves before it, or after it when
+		/// the drop indicator points right or down, unless HierarchyItemDragEnding cancels; dropped
+		/// anywhere else, it stays where it was.
+		/// </summary>
+		void EndDrag(HierarchyItem item)
+		{
+			if (this.draggingItem == null)
+			{
+				return;
+			}
+			HierarchyItem dragItem = this.draggingItem;
+			HierarchyItemDragCancelEventArgs args = new HierarchyItemDragCancelEventArgs(dragItem);
+			this.OnHierarchyItemDragEnding(args);
+			if (!args.Cancel && this.CanDrop(item))
+			{
+				List<HierarchyItem> list = GetSiblingItems(dragItem);
+				list.Remove(dragItem);
+				int index = list.IndexOf(item);
+				if (this.lastIndicatorDirection == ArrowDirection.Right || this.lastIndicatorDirection == ArrowDirection.Down)
+				{
+					index++;
+				}
+				list.Insert(index, dragItem);
+				for (int i = 0; i < list.Count; i++)
+				{
+					list[i].SetItemIndex(i);
+				}
+				Hierarchy hierarchy = dragItem.Hierarchy;
+				hierarchy.PreRender();
+				hierarchy.UpdateVisibleLeaves();
+				if (hierarchy.IsColumnsHierarchy)
+				{
+					hierarchy.UpdateBounds();
+					hierarchy.PreRender();
+				}
+			}
+			this.draggingItem = null;
+			this.lastDragItem = null;
+			this.canDrag = false;
+			this.dragElement.Visibility = Visibility.Collapsed;
+			this.dragIndicator.Visibility = Visibility.Collapsed;
+			this.OnHierarchyItemDragEnded(new HierarchyItemDragEventArgs(dragItem));
+		}
+
 
 		void ScrollOnDragging(Point position)
 		{
@@ -740,8 +842,8 @@ namespace RalleLio.Silverlight.Controls
 		/// </summary>
 		public event EventHandler ScrollPositionChanged
 		{
-			add { ao += value; }
-			remove { ao -= value; }
+			add { eventHandler3 += value; }
+			remove { eventHandler3 -= value; }
 		}
 
 		/// <summary>
@@ -750,9 +852,9 @@ namespace RalleLio.Silverlight.Controls
 		/// </summary>
 		protected virtual void OnScrollPositionChanged(EventArgs args)
 		{
-			if (ao != null)
+			if (eventHandler3 != null)
 			{
-				ao(this, EventArgs.Empty);
+				eventHandler3(this, EventArgs.Empty);
 			}
 		}
 
