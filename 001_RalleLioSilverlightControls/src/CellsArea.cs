@@ -115,7 +115,15 @@ namespace RalleLio.Silverlight.Controls
 		}
         internal void ClearCellsCache()
         {
-            cellProperties.Clear("CellValue");
+            // Static cells keep their own values in the same table as the cached ones: those stay.
+            Dictionary<long, object> cache = cellProperties.GetPropertyTable("CellValue");
+            if (cache == null)
+                return;
+            foreach (long hashKey in new List<long>(cache.Keys))
+            {
+                if (!GridCellDataSource.Static.Equals(cellProperties.GetPropertyValue("CellDataSource", hashKey)))
+                    cache.Remove(hashKey);
+            }
         }
         internal void ClearCachedCell(HierarchyItem rowItem, HierarchyItem columnItem)
         {

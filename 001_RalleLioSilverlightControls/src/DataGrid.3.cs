@@ -460,6 +460,7 @@ namespace RalleLio.Silverlight.Controls
                 this.isSyncScrollRequired = true;
                 this.SynchronizeScrollBars();
                 this.RefreshInternal();
+                this.OnScrollPositionChanged(EventArgs.Empty);
             }
         }
 

@@ -147,7 +147,7 @@ namespace RalleLio.Silverlight.Controls
 				this.gridToolTip.Content = toolTip;
 				this.gridToolTip.Visibility = Visibility.Visible;
 				this.gridToolTip.SetValue(Canvas.LeftProperty, currentPosition.X);
-				this.gridToolTip.SetValue(Canvas.TopProperty, currentPosition.Y);
+				this.gridToolTip.SetValue(Canvas.TopProperty, localPosition.Y);
 				this.gridToolTip.SetValue(Canvas.ZIndexProperty, 1000000);
 				this.timerToolTipHide.Interval = this.toolTipHideDelay;
 				this.timerToolTipHide.Start();
@@ -467,6 +467,7 @@ namespace RalleLio.Silverlight.Controls
 				isSyncScrollRequired = true;
 				SynchronizeScrollBars();
 				RefreshInternal();
+				OnScrollPositionChanged(EventArgs.Empty);
 			}
 		}
 		public bool ScrollBarsEnabled

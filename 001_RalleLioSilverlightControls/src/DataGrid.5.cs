@@ -20,7 +20,7 @@ namespace RalleLio.Silverlight.Controls
         /// </summary>
         /// <value>The ItemsSource DependencyProperty</value>
         public static readonly DependencyProperty ItemsSourceProperty =
-          DependencyProperty.Register("ItemsSource", typeof(IEnumerable), typeof(DataGrid), null);
+          DependencyProperty.Register("ItemsSource", typeof(IEnumerable), typeof(DataGrid), new PropertyMetadata(OnItemsSourceChanged));
 
         /// <summary>
         /// Gets or sets the collection the grid takes its data from.
@@ -29,6 +29,21 @@ namespace RalleLio.Silverlight.Controls
         {
             get { return (IEnumerable)GetValue(ItemsSourceProperty); }
             set { SetValue(ItemsSourceProperty, value); }
+        }
+
+        /// <summary>
+        /// Binds the grid to the new source: the bound fields are generated again and the rows,
+        /// columns and cells are read from the data, between BindingStart and BindingComplete.
+        /// </summary>
+        private static void OnItemsSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            DataGrid grid = (DataGrid)d;
+            if (grid.BindingStart != null)
+                grid.BindingStart(grid, EventArgs.Empty);
+            grid.AutoGenerateBoundFields();
+            grid.RefreshDataFromDataSource();
+            if (grid.BindingComplete != null)
+                grid.BindingComplete(grid, EventArgs.Empty);
         }
 
 

@@ -123,7 +123,7 @@ namespace RalleLio.Silverlight.Controls {
 
         // by default each grid cell is an element, on small tiny grids that use the same data (the tooltip)
         // this flag secifies if we should use virtual cells with some restrictions instead.
-        internal bool useVirtualCellsByDefault = true;
+        internal bool useVirtualCellsByDefault = false;
         private CURSOR_TYPE currentCursorType;
         private bool enableToolTips;
 
@@ -405,6 +405,8 @@ namespace RalleLio.Silverlight.Controls {
                     filterType = typeof(DateTime?);
                 } else if (filterBase is FilterGroup<double?>) {
                     filterType = typeof(double?);
+                } else {
+                    filterType = typeof(string);
                 }
             } else {
                 filterType = GetCellsDataType(filterItem);
@@ -727,7 +729,11 @@ namespace RalleLio.Silverlight.Controls {
         /// </summary>
         public bool GroupingEnabled {
             get { return this.isGroupingEnabled; }
-            set { this.isGroupingEnabled = value; }
+            set {
+                this.isGroupingEnabled = value;
+                // Group rows are drawn one line each, as the compact style draws rows.
+                this.RowsHierarchy.CompactStyleRenderingEnabled = value;
+            }
         }
 
         /// <summary>
@@ -735,6 +741,41 @@ namespace RalleLio.Silverlight.Controls {
         /// </summary>
         public BoundItemsCollection<BoundField> GroupingColumns {
             get { return this.groupingColumns; }
+        }
+
+        /// <summary>
+        /// Gets the fields bound to the grid's columns; AutoGenerateColumns fills it from the data.
+        /// </summary>
+        public BoundItemsCollection<BoundField> BoundFields {
+            get { return this.boundFields; }
+        }
+
+        /// <summary>
+        /// Gets the filters applied to the source records when the grid binds.
+        /// </summary>
+        public BoundItemsCollection<BoundFieldFilter> BoundFieldFilters {
+            get { return this.boundFieldFilters; }
+        }
+
+        /// <summary>
+        /// Gets the fields whose distinct values make the pivot rows, outermost first.
+        /// </summary>
+        public BoundItemsCollection<BoundField> BoundPivotRows {
+            get { return this.pivotRows; }
+        }
+
+        /// <summary>
+        /// Gets the fields whose distinct values make the pivot columns, outermost first.
+        /// </summary>
+        public BoundItemsCollection<BoundField> BoundPivotColumns {
+            get { return this.pivotColumns; }
+        }
+
+        /// <summary>
+        /// Gets the value fields aggregated in the pivot cells.
+        /// </summary>
+        public BoundItemsCollection<BoundValueField> BoundPivotValues {
+            get { return this.pivotValueFields; }
         }
 
         /// <summary>

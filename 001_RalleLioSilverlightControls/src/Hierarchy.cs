@@ -374,7 +374,7 @@ namespace RalleLio.Silverlight.Controls
                     if (item.Filtered) break;
                 }
             }
-            if (!item.Filtered)
+            if (!item.Filtered || item.Items.Count + item.SummaryItems.Count > 0)
             {
                 foreach (HierarchyItem child in item.Items)
                 {
@@ -594,6 +594,10 @@ namespace RalleLio.Silverlight.Controls
             List<HierarchyItem> items = null;
             GetVisibleLeafLevelItems(ref items);
             itemIndex = -1;
+            // A fixed item stays in place while the others scroll, so a point on it is not scrolled.
+            Point fixedPoint = this.IsColumnsHierarchy ? new Point(leafPoint.X + this.viewPort.X, leafPoint.Y) : new Point(leafPoint.X, leafPoint.Y + this.viewPort.Y);
+            int fixedIndex = BinSearchItems(items, fixedPoint);
+            if (fixedIndex != -1 && items[fixedIndex].IsPinned) leafPoint = fixedPoint;
             int index = BinSearchItems(items, leafPoint);
             if (index == -1) return null;  
             if (index < 0) return null;
@@ -627,6 +631,10 @@ namespace RalleLio.Silverlight.Controls
             leafPoint.Y += -this.Y - this.viewPort.Y;
             List<HierarchyItem> items = null;
             GetVisibleLeafLevelItems(ref items);
+            // A fixed item stays in place while the others scroll, so a point on it is not scrolled.
+            Point fixedPoint = this.IsColumnsHierarchy ? new Point(leafPoint.X + this.viewPort.X, leafPoint.Y) : new Point(leafPoint.X, leafPoint.Y + this.viewPort.Y);
+            int fixedIndex = BinSearchItems(items, fixedPoint);
+            if (fixedIndex != -1 && items[fixedIndex].IsPinned) leafPoint = fixedPoint;
             int index = BinSearchItems(items, leafPoint);
             if (index == -1) return null;            
             HierarchyItem item = (HierarchyItem)items[index];

@@ -489,7 +489,7 @@ namespace RalleLio.Silverlight.Controls
         /// Gets a value indicating whether the item stays in place when the grid scrolls: it or
         /// one of its parents is fixed.
         /// </summary>
-        private bool IsPinned
+        internal bool IsPinned
         {
             get
             {

@@ -198,7 +198,7 @@ namespace System.Windows.Input
         internal static void Key(Key key, ModifierKeys modifiers, bool down)
         {
             Keyboard.Modifiers = modifiers;
-            UIElement target = (UIElement)Focused ?? (Application.Current == null ? null : Application.Current.RootVisual);
+            UIElement target = Focused != null && Focused.IsLive() ? Focused : (Application.Current == null ? null : Application.Current.RootVisual);
             if (target == null) return;
             var args = new KeyEventArgs { Key = key, OriginalSource = target };
             Route(target, e => e.RaiseKey(args, down), () => args.Handled);

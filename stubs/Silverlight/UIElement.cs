@@ -67,6 +67,8 @@ namespace System.Windows
         {
             if (child == null) return;
             child.VisualParent = parent;
+            // A DataContext inherited from the new parent reaches the child's bindings.
+            if (child is FrameworkElement && !child.HasLocalValue(FrameworkElement.DataContextProperty)) child.Changed(FrameworkElement.DataContextProperty, null);
             LayoutManager.Invalidate();
         }
 

@@ -142,6 +142,11 @@ namespace System.Windows.Markup
             int at = path.IndexOf(marker, StringComparison.OrdinalIgnoreCase);
             string name = at >= 0 ? path.Substring(at + marker.Length) : path.TrimStart('/');
             Assembly assembly = component.GetType().Assembly;
+            // The URI names the assembly that holds the page; a subclass of the page may live in another.
+            for (Type type = component.GetType(); type != null && at > 0; type = type.BaseType)
+            {
+                if (type.Assembly.GetName().Name == path.Substring(0, at).TrimStart('/')) { assembly = type.Assembly; break; }
+            }
             Stream stream = assembly.GetManifestResourceStream(name);
             if (stream == null) throw new XamlParseException("No XAML resource '" + name + "' is embedded in " + assembly.GetName().Name + ".");
             using (stream)
