@@ -163,11 +163,6 @@ namespace System.Windows.Input
             UpdateOver(point);
             UIElement target = Captured ?? HitTest(point);
             if (target == null) return;
-            for (UIElement e = target; e != null; e = e.VisualParent)
-            {
-                var control = e as Control;
-                if (control != null && control.IsEnabled && control.IsTabStop) { control.Focus(); break; }
-            }
             var args = new MouseButtonEventArgs { Position = point, OriginalSource = target, ClickCount = clickCount };
             Route(target, e => e.RaiseMouseButton(args, true), () => args.Handled);
         }

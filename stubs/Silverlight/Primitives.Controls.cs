@@ -38,6 +38,7 @@ namespace System.Windows.Controls.Primitives
             base.OnMouseLeftButtonDown(e);
             if (!this.IsEnabled) return;
             e.Handled = true;
+            this.Focus();
             this.CaptureMouse();
             this.IsPressed = true;
         }
