@@ -330,21 +330,9 @@ namespace System.Windows.Controls
             return index >= 0 && index < this.Containers.Count ? this.Containers[index].Item1 : null;
         }
 
-        public DependencyObject ContainerFromItem(object item)
-        {
-            var found = this.Containers.FirstOrDefault(c => Equals(c.Item2, item));
-            return found != null ? found.Item1 : null;
-        }
-
         public int IndexFromContainer(DependencyObject container)
         {
             return this.Containers.FindIndex(c => c.Item1 == container);
-        }
-
-        public object ItemFromContainer(DependencyObject container)
-        {
-            var found = this.Containers.FirstOrDefault(c => c.Item1 == container);
-            return found != null ? found.Item2 : null;
         }
     }
 

@@ -39,8 +39,6 @@ namespace System.Windows.Data
                 target.EffectiveValueChanged += (d, dp) => { if (dp == FrameworkElement.DataContextProperty) this.UpdateTarget(); };
         }
 
-        public Binding ParentBinding { get { return this.binding; } }
-
         private object Source { get { return this.binding.Source ?? this.target.DataContext; } }
 
         private string PathText { get { return this.binding.Path == null ? string.Empty : this.binding.Path.Path; } }

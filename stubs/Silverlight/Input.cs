@@ -39,7 +39,6 @@ namespace System.Windows.Input
     public class KeyEventArgs : RoutedEventArgs
     {
         public Key Key { get; internal set; }
-        public int PlatformKeyCode { get; internal set; }
         public bool Handled { get; set; }
     }
 
@@ -74,7 +73,6 @@ namespace System.Windows.Input
         public static readonly Cursor SizeNS = new Cursor("SizeNS");
         public static readonly Cursor SizeWE = new Cursor("SizeWE");
         public static readonly Cursor Wait = new Cursor("Wait");
-        public static readonly Cursor IBeam = new Cursor("IBeam");
     }
 
     /// <summary>Routes the host's mouse and keys through the tree; holds focus and capture.</summary>

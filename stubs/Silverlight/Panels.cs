@@ -85,7 +85,6 @@ namespace System.Windows.Controls
         public static double GetTop(UIElement element) { return (double)element.GetValue(TopProperty); }
         public static void SetTop(UIElement element, double length) { element.SetValue(TopProperty, length); }
         public static int GetZIndex(UIElement element) { return (int)element.GetValue(ZIndexProperty); }
-        public static void SetZIndex(UIElement element, int value) { element.SetValue(ZIndexProperty, value); }
 
         protected override Size MeasureOverride(Size availableSize)
         {
@@ -163,10 +162,8 @@ namespace System.Windows.Controls
         public List<RowDefinition> RowDefinitions { get { return this.rowDefinitions; } }
         public List<ColumnDefinition> ColumnDefinitions { get { return this.columnDefinitions; } }
 
-        public static int GetRow(UIElement element) { return (int)element.GetValue(RowProperty); }
+
         public static void SetRow(UIElement element, int value) { element.SetValue(RowProperty, value); }
-        public static int GetColumn(UIElement element) { return (int)element.GetValue(ColumnProperty); }
-        public static void SetColumn(UIElement element, int value) { element.SetValue(ColumnProperty, value); }
 
         private static int Cell(UIElement child, DependencyProperty index, int count) { return Math.Max(0, Math.Min(count - 1, (int)child.GetValue(index))); }
 

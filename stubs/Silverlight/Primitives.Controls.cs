@@ -350,12 +350,9 @@ namespace System.Windows.Controls
         public double ExtentHeight { get; private set; }
         public double ExtentWidth { get; private set; }
         public double ViewportHeight { get { return this.ActualHeight; } }
-        public double ViewportWidth { get { return this.ActualWidth; } }
         public double ScrollableHeight { get { return Math.Max(0, this.ExtentHeight - this.ViewportHeight); } }
-        public double ScrollableWidth { get { return Math.Max(0, this.ExtentWidth - this.ViewportWidth); } }
 
         public void ScrollToVerticalOffset(double offset) { this.VerticalOffset = Math.Max(0, Math.Min(this.ScrollableHeight, offset)); LayoutManager.Invalidate(); }
-        public void ScrollToHorizontalOffset(double offset) { this.HorizontalOffset = Math.Max(0, Math.Min(this.ScrollableWidth, offset)); LayoutManager.Invalidate(); }
         public void InvalidateScrollInfo() { LayoutManager.Invalidate(); }
 
         protected override Size MeasureOverride(Size availableSize)

@@ -38,20 +38,6 @@ namespace System.Windows
         {
             return point.X >= this.X && point.X <= this.X + this.Width && point.Y >= this.Y && point.Y <= this.Y + this.Height;
         }
-        public void Intersect(Rect rect)
-        {
-            double left = Math.Max(this.X, rect.X), top = Math.Max(this.Y, rect.Y);
-            double right = Math.Min(this.Right, rect.Right), bottom = Math.Min(this.Bottom, rect.Bottom);
-            if (this.IsEmpty || rect.IsEmpty || right < left || bottom < top) { this = Empty; return; }
-            this = new Rect(left, top, right - left, bottom - top);
-        }
-        public void Union(Rect rect)
-        {
-            if (this.IsEmpty) { this = rect; return; }
-            if (rect.IsEmpty) return;
-            double left = Math.Min(this.X, rect.X), top = Math.Min(this.Y, rect.Y);
-            this = new Rect(left, top, Math.Max(this.Right, rect.Right) - left, Math.Max(this.Bottom, rect.Bottom) - top);
-        }
         public static bool operator ==(Rect a, Rect b) { return a.X == b.X && a.Y == b.Y && a.Width == b.Width && a.Height == b.Height; }
         public static bool operator !=(Rect a, Rect b) { return !(a == b); }
         public override bool Equals(object o) { return o is Rect && this == (Rect)o; }
@@ -100,7 +86,6 @@ namespace System.Windows
     public enum HorizontalAlignment { Left, Center, Right, Stretch }
     public enum VerticalAlignment { Top, Center, Bottom, Stretch }
     public enum MessageBoxResult { None, OK, Cancel, Yes, No }
-    public enum MessageBoxButton { OK, OKCancel }
 
     /// <summary>Marks a named part a control's template is expected to hold.</summary>
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
