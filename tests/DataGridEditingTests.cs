@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -17,14 +16,10 @@ namespace RalleLio.Silverlight.Controls.Tests
     /// DataGrid (part 001): cell editing, tooltips, header drag and drop and keyboard navigation,
     /// driven through the host.
     /// </summary>
-    public class DataGridEditingTests
+    public class DataGridEditingTests : DataGridTestBase
     {
-        private readonly Canvas root = new Canvas();
-        private readonly List<string> events = new List<string>();
         private readonly List<HierarchyItem> cols = new List<HierarchyItem>();
         private readonly List<HierarchyItem> rows = new List<HierarchyItem>();
-        private StandInHost host;
-        private DataGrid grid;
 
         public class Record
         {
@@ -52,18 +47,6 @@ namespace RalleLio.Silverlight.Controls.Tests
             this.root.Children.Add(this.grid);
             this.host = new StandInHost(this.root, 600, 400);
             this.Render();
-        }
-
-        // Lets the put-off render run on the host's clock.
-        private void Render()
-        {
-            this.host.Advance(TimeSpan.FromMilliseconds(150));
-        }
-
-        // Clicks and double clicks are told apart on real time (400 ms windows).
-        private static void Pause()
-        {
-            Thread.Sleep(450);
         }
 
         // A point inside a cell, or inside a header item.
@@ -141,18 +124,6 @@ namespace RalleLio.Silverlight.Controls.Tests
                 Point o = e.TransformToVisual(this.root).Transform(new Point(0, 0));
                 return e.Visibility == Visibility.Visible && new Rect(o.X, o.Y, e.ActualWidth - 1, e.ActualHeight - 1).Contains(p);
             });
-        }
-
-        private static IEnumerable<DependencyObject> Descendants(DependencyObject d)
-        {
-            yield return d;
-            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(d); i++)
-            {
-                foreach (DependencyObject c in Descendants(VisualTreeHelper.GetChild(d, i)))
-                {
-                    yield return c;
-                }
-            }
         }
 
         private FrameworkElement Part(string name)

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -16,12 +15,8 @@ namespace RalleLio.Silverlight.Controls.Tests
     /// <summary>
     /// DataGrid (part 001): a grid of static rows, columns and cells driven through the host.
     /// </summary>
-    public class DataGridTests
+    public class DataGridTests : DataGridTestBase
     {
-        private readonly Canvas root = new Canvas();
-        private readonly List<string> events = new List<string>();
-        private StandInHost host;
-        private DataGrid grid;
         private HierarchyItem colA, colB, colC, rowP, rowP1, rowP2, rowQ;
 
         #region Helpers
@@ -55,18 +50,6 @@ namespace RalleLio.Silverlight.Controls.Tests
             return this.grid;
         }
 
-        // Lets the put-off render run on the host's clock.
-        private void Render()
-        {
-            this.host.Advance(TimeSpan.FromMilliseconds(150));
-        }
-
-        // Clicks and double clicks are told apart on real time (400 ms windows).
-        private static void Pause()
-        {
-            Thread.Sleep(450);
-        }
-
         private IEnumerable<T> Shown<T>() where T : FrameworkElement
         {
             return Descendants(this.grid).OfType<T>().Where(e => e.Visibility == Visibility.Visible && IsShown(e));
@@ -82,18 +65,6 @@ namespace RalleLio.Silverlight.Controls.Tests
                 }
             }
             return Canvas.GetLeft(e) > -1000;
-        }
-
-        private static IEnumerable<DependencyObject> Descendants(DependencyObject d)
-        {
-            yield return d;
-            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(d); i++)
-            {
-                foreach (DependencyObject c in Descendants(VisualTreeHelper.GetChild(d, i)))
-                {
-                    yield return c;
-                }
-            }
         }
 
         private HierarchyItemElement Header(HierarchyItem item)

@@ -236,7 +236,6 @@ namespace RalleLio.Silverlight.Controls.Tests
         [Fact]
         public void ContextMenu_WithApplicationBoundariesShiftsUpByTheOverflowOnly()
         {
-            MenuItem copy, more;
             ContextMenu menu = new ContextMenu();
             menu.Items.Add(new MenuItem("Copy"));
             Canvas.SetTop(menu, 390);

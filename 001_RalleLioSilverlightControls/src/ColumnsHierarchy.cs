@@ -1,8 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Media;
 
 namespace RalleLio.Silverlight.Controls
 {
@@ -14,19 +13,13 @@ namespace RalleLio.Silverlight.Controls
     public class ColumnsHierarchy : Hierarchy
     {
         /// <summary>
-        /// The items shown in the last layout: the visible leaf items and their parents.
-        /// </summary>
-        private List<HierarchyItem> displayedItems = new List<HierarchyItem>();
-
-        /// <summary>
         /// Initializes a new instance of the ColumnsHierarchy class and puts its canvas on the
         /// grid's canvas.
         /// </summary>
         /// <param name="gridControl">The grid the hierarchy belongs to.</param>
         public ColumnsHierarchy(DataGrid gridControl)
+            : base(gridControl)
         {
-            this.gridControl = gridControl;
-            gridControl.GridCanvas.Children.Add(this.ItemsCanvas);
         }
 
         /// <summary>
@@ -35,22 +28,6 @@ namespace RalleLio.Silverlight.Controls
         internal override bool IsColumnsHierarchy
         {
             get { return true; }
-        }
-
-        /// <summary>
-        /// Gets the width of the headers: the sum of the widths of the visible leaf items.
-        /// </summary>
-        public double Width
-        {
-            get { return this.bounds.Width; }
-        }
-
-        /// <summary>
-        /// Gets the height of the headers: the sum of the heights of the shown levels.
-        /// </summary>
-        public double Height
-        {
-            get { return this.bounds.Height; }
         }
 
         /// <summary>
@@ -100,24 +77,11 @@ namespace RalleLio.Silverlight.Controls
         /// </summary>
         internal override void PreRender()
         {
-            if (this.PreRenderSuppressed)
+            List<HierarchyItem> leaves = this.StartPreRender();
+            if (leaves == null)
             {
                 return;
             }
-            if (this.ColumnsCountRequresUpdate)
-            {
-                this.UpdateColumnsCount();
-            }
-            this.ApplyFilters();
-            this.UpdateVisibleLeaves();
-
-            foreach (HierarchyItem item in this.displayedItems)
-            {
-                item.displayed = false;
-            }
-            this.displayedItems.Clear();
-            List<HierarchyItem> leaves = null;
-            this.GetVisibleLeafLevelItems(ref leaves);
             foreach (HierarchyItem leaf in leaves)
             {
                 for (HierarchyItem item = leaf; item != null && !item.displayed; item = item.parentItem)
@@ -193,13 +157,8 @@ namespace RalleLio.Silverlight.Controls
         {
             List<HierarchyItem> leaves = null;
             this.GetVisibleLeafLevelItems(ref leaves);
-            double width = 0;
-            foreach (HierarchyItem leaf in leaves)
-            {
-                width += leaf.Width;
-            }
             double[] levelTops = this.GetLevelTops();
-            this.bounds.Width = width;
+            this.bounds.Width = leaves.Sum(leaf => leaf.Width);
             this.bounds.Height = levelTops[levelTops.Length - 1];
         }
 
@@ -208,27 +167,12 @@ namespace RalleLio.Silverlight.Controls
         /// </summary>
         internal override void RenderHierarchyContent()
         {
-            if (this.PreRenderRequired)
-            {
-                this.PreRender();
-            }
-            Canvas canvas = this.ItemsCanvas;
-            double viewWidth = Math.Max(0, Math.Min(this.Width, this.gridControl.GetWidth() - this.X));
-            double viewHeight = Math.Max(0, Math.Min(this.Height, this.gridControl.GetHeight() - this.Y));
-            canvas.SetValue(Canvas.LeftProperty, this.X);
-            canvas.SetValue(Canvas.TopProperty, this.Y);
-            canvas.Width = viewWidth;
-            canvas.Height = viewHeight;
-            RectangleGeometry clip = new RectangleGeometry();
-            clip.Rect = new Rect(0, 0, viewWidth + 1, viewHeight + 1);
-            canvas.Clip = clip;
-
-            this.RenderingManager.RenderStart();
+            Size view = this.StartRenderHierarchyContent();
             foreach (HierarchyItem item in this.displayedItems)
             {
                 Rect rect = item.DrawBounds;
                 rect.X += this.ViewPort.X;
-                if (rect.Right < 0 || rect.X > viewWidth)
+                if (rect.Right < 0 || rect.X > view.Width)
                 {
                     continue;
                 }
@@ -244,13 +188,9 @@ namespace RalleLio.Silverlight.Controls
         /// <param name="autoResizeMode">The auto resize mode.</param>
         public override void AutoResize(AutoResizeMode autoResizeMode)
         {
-            if (this.gridControl == null)
+            if (!this.StartAutoResize())
             {
                 return;
-            }
-            if (this.PreRenderRequired)
-            {
-                this.PreRender();
             }
             List<HierarchyItem> columns = null;
             this.GetVisibleLeafLevelItems(ref columns);

@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Windows.Input;
+using System.Windows.Media;
 
 namespace RalleLio.Silverlight.Controls
 {
@@ -115,6 +116,11 @@ namespace RalleLio.Silverlight.Controls
 		protected List<HierarchyItem> visibleLeafItems = new List<HierarchyItem>();
 
         /// <summary>
+        /// The items shown in the last layout: the visible leaf items and their parents.
+        /// </summary>
+        protected List<HierarchyItem> displayedItems = new List<HierarchyItem>();
+
+        /// <summary>
         /// A flag indicating whether the hierarchy is visible or not.
         /// </summary>
         private bool isVisible = true;
@@ -148,6 +154,18 @@ namespace RalleLio.Silverlight.Controls
             renderingManager.ParentCanvas = itemsCanvas;
         }
 
+        /// <summary>
+        /// Initializes a new instance of the hierarchy of the given grid and puts its canvas on the
+        /// grid's canvas.
+        /// </summary>
+        /// <param name="gridControl">The grid the hierarchy belongs to.</param>
+        protected Hierarchy(DataGrid gridControl)
+            : this()
+        {
+            this.gridControl = gridControl;
+            gridControl.GridCanvas.Children.Add(this.ItemsCanvas);
+        }
+
         #region Abstract members
 
         /// <summary>
@@ -175,6 +193,81 @@ namespace RalleLio.Silverlight.Controls
         /// Prepares the hierarchy for rendering.
         /// </summary>
         internal abstract void PreRender();
+
+        #endregion
+
+        #region Protected methods
+
+        /// <summary>
+        /// Starts PreRender: applies the filters, rebuilds the visible leaf items and forgets the
+        /// items shown in the last layout.
+        /// </summary>
+        /// <returns>The visible leaf items, or null while pre-rendering is suppressed.</returns>
+        protected List<HierarchyItem> StartPreRender()
+        {
+            if (this.PreRenderSuppressed)
+            {
+                return null;
+            }
+            if (this.ColumnsCountRequresUpdate)
+            {
+                this.UpdateColumnsCount();
+            }
+            this.ApplyFilters();
+            this.UpdateVisibleLeaves();
+
+            foreach (HierarchyItem item in this.displayedItems)
+            {
+                item.displayed = false;
+            }
+            this.displayedItems.Clear();
+            List<HierarchyItem> leaves = null;
+            this.GetVisibleLeafLevelItems(ref leaves);
+            return leaves;
+        }
+
+        /// <summary>
+        /// Starts RenderHierarchyContent: lays the items out if needed, places the items canvas
+        /// and clips it to the part of the headers in the grid's view, and starts the rendering.
+        /// </summary>
+        /// <returns>The size of the part of the headers in the grid's view.</returns>
+        protected Size StartRenderHierarchyContent()
+        {
+            if (this.PreRenderRequired)
+            {
+                this.PreRender();
+            }
+            Canvas canvas = this.ItemsCanvas;
+            double viewWidth = Math.Max(0, Math.Min(this.Width, this.gridControl.GetWidth() - this.X));
+            double viewHeight = Math.Max(0, Math.Min(this.Height, this.gridControl.GetHeight() - this.Y));
+            canvas.SetValue(Canvas.LeftProperty, this.X);
+            canvas.SetValue(Canvas.TopProperty, this.Y);
+            canvas.Width = viewWidth;
+            canvas.Height = viewHeight;
+            RectangleGeometry clip = new RectangleGeometry();
+            clip.Rect = new Rect(0, 0, viewWidth + 1, viewHeight + 1);
+            canvas.Clip = clip;
+
+            this.RenderingManager.RenderStart();
+            return new Size(viewWidth, viewHeight);
+        }
+
+        /// <summary>
+        /// Starts AutoResize: lays the items out if needed.
+        /// </summary>
+        /// <returns>False when the hierarchy belongs to no grid, so nothing is resized.</returns>
+        protected bool StartAutoResize()
+        {
+            if (this.gridControl == null)
+            {
+                return false;
+            }
+            if (this.PreRenderRequired)
+            {
+                this.PreRender();
+            }
+            return true;
+        }
 
         #endregion
 
@@ -258,6 +351,25 @@ namespace RalleLio.Silverlight.Controls
         #endregion
 
         #region Public properties
+
+        /// <summary>
+        /// Gets the width of the headers: for the columns the sum of the widths of the visible
+        /// leaf items; for the rows the sum of the widths of the shown levels, or the width of the
+        /// first level in the compact style.
+        /// </summary>
+        public double Width
+        {
+            get { return this.bounds.Width; }
+        }
+
+        /// <summary>
+        /// Gets the height of the headers: for the columns the sum of the heights of the shown
+        /// levels; for the rows the sum of the heights of the visible leaf items.
+        /// </summary>
+        public double Height
+        {
+            get { return this.bounds.Height; }
+        }
 
         /// <summary>
 		/// Determines whether the items in the hierarchy are fixed.
@@ -594,16 +706,26 @@ namespace RalleLio.Silverlight.Controls
             List<HierarchyItem> items = null;
             GetVisibleLeafLevelItems(ref items);
             itemIndex = -1;
-            // A fixed item stays in place while the others scroll, so a point on it is not scrolled.
-            Point fixedPoint = this.IsColumnsHierarchy ? new Point(leafPoint.X + this.viewPort.X, leafPoint.Y) : new Point(leafPoint.X, leafPoint.Y + this.viewPort.Y);
-            int fixedIndex = BinSearchItems(items, fixedPoint);
-            if (fixedIndex != -1 && items[fixedIndex].IsPinned) leafPoint = fixedPoint;
+            leafPoint = this.FixedItemPoint(items, leafPoint);
             int index = BinSearchItems(items, leafPoint);
             if (index == -1) return null;  
             if (index < 0) return null;
             if (index >= items.Count) return null;
             itemIndex = index;
             return (HierarchyItem)items[index];
+        }
+
+        /// <summary>
+        /// A fixed item stays in place while the others scroll, so a point on it is not scrolled:
+        /// gives the unscrolled point where it falls on a fixed item, else the point itself.
+        /// </summary>
+        /// <param name="items">The visible leaf items.</param>
+        /// <param name="leafPoint">The point in scrolled hierarchy content coordinates.</param>
+        private Point FixedItemPoint(List<HierarchyItem> items, Point leafPoint)
+        {
+            Point fixedPoint = this.IsColumnsHierarchy ? new Point(leafPoint.X + this.viewPort.X, leafPoint.Y) : new Point(leafPoint.X, leafPoint.Y + this.viewPort.Y);
+            int fixedIndex = BinSearchItems(items, fixedPoint);
+            return fixedIndex != -1 && items[fixedIndex].IsPinned ? fixedPoint : leafPoint;
         }
 
         /// <summary>
@@ -631,10 +753,7 @@ namespace RalleLio.Silverlight.Controls
             leafPoint.Y += -this.Y - this.viewPort.Y;
             List<HierarchyItem> items = null;
             GetVisibleLeafLevelItems(ref items);
-            // A fixed item stays in place while the others scroll, so a point on it is not scrolled.
-            Point fixedPoint = this.IsColumnsHierarchy ? new Point(leafPoint.X + this.viewPort.X, leafPoint.Y) : new Point(leafPoint.X, leafPoint.Y + this.viewPort.Y);
-            int fixedIndex = BinSearchItems(items, fixedPoint);
-            if (fixedIndex != -1 && items[fixedIndex].IsPinned) leafPoint = fixedPoint;
+            leafPoint = this.FixedItemPoint(items, leafPoint);
             int index = BinSearchItems(items, leafPoint);
             if (index == -1) return null;            
             HierarchyItem item = (HierarchyItem)items[index];

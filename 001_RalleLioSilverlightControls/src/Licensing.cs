@@ -24,14 +24,11 @@ namespace RalleLio.Silverlight.Utilities
         public static void LICheck(Control control)
         {
             Type type = control.GetType();
-            lock (reportedTypes)
+            if (reportedTypes.Contains(type))
             {
-                if (reportedTypes.Contains(type))
-                {
-                    return;
-                }
-                reportedTypes.Add(type);
+                return;
             }
+            reportedTypes.Add(type);
             MessageBox.Show(type.Name + " is not licensed. No licence key was found.");
         }
     }

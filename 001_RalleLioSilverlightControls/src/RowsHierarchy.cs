@@ -1,8 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Media;
 
 namespace RalleLio.Silverlight.Controls
 {
@@ -14,11 +13,6 @@ namespace RalleLio.Silverlight.Controls
     /// </summary>
     public class RowsHierarchy : Hierarchy
     {
-        /// <summary>
-        /// The items shown in the last layout: the visible leaf items and their parents.
-        /// </summary>
-        private List<HierarchyItem> displayedItems = new List<HierarchyItem>();
-
         private bool compactStyleRenderingEnabled;
         private double compactStyleRenderingItemsIndent = 15;
 
@@ -28,9 +22,8 @@ namespace RalleLio.Silverlight.Controls
         /// </summary>
         /// <param name="gridControl">The grid the hierarchy belongs to.</param>
         public RowsHierarchy(DataGrid gridControl)
+            : base(gridControl)
         {
-            this.gridControl = gridControl;
-            gridControl.GridCanvas.Children.Add(this.ItemsCanvas);
         }
 
         /// <summary>
@@ -39,23 +32,6 @@ namespace RalleLio.Silverlight.Controls
         internal override bool IsColumnsHierarchy
         {
             get { return false; }
-        }
-
-        /// <summary>
-        /// Gets the width of the headers: the sum of the widths of the shown levels, or the width
-        /// of the first level in the compact style.
-        /// </summary>
-        public double Width
-        {
-            get { return this.bounds.Width; }
-        }
-
-        /// <summary>
-        /// Gets the height of the headers: the sum of the heights of the visible leaf items.
-        /// </summary>
-        public double Height
-        {
-            get { return this.bounds.Height; }
         }
 
         /// <summary>
@@ -125,24 +101,11 @@ namespace RalleLio.Silverlight.Controls
         /// </summary>
         internal override void PreRender()
         {
-            if (this.PreRenderSuppressed)
+            List<HierarchyItem> leaves = this.StartPreRender();
+            if (leaves == null)
             {
                 return;
             }
-            if (this.ColumnsCountRequresUpdate)
-            {
-                this.UpdateColumnsCount();
-            }
-            this.ApplyFilters();
-            this.UpdateVisibleLeaves();
-
-            foreach (HierarchyItem item in this.displayedItems)
-            {
-                item.displayed = false;
-            }
-            this.displayedItems.Clear();
-            List<HierarchyItem> leaves = null;
-            this.GetVisibleLeafLevelItems(ref leaves);
             double[] levelLefts = this.GetLevelLefts();
             double totalWidth = this.compactStyleRenderingEnabled ? this.GetColumnWidth(0) : levelLefts[levelLefts.Length - 1];
             double y = 0;
@@ -207,15 +170,10 @@ namespace RalleLio.Silverlight.Controls
         {
             List<HierarchyItem> leaves = null;
             this.GetVisibleLeafLevelItems(ref leaves);
-            double height = 0;
-            foreach (HierarchyItem leaf in leaves)
-            {
-                height += leaf.TotalHeight;
-            }
             double[] levelLefts = this.GetLevelLefts();
             double width = this.compactStyleRenderingEnabled ? this.GetColumnWidth(0) : levelLefts[levelLefts.Length - 1];
             this.bounds.Width = leaves.Count == 0 ? 0 : width;
-            this.bounds.Height = height;
+            this.bounds.Height = leaves.Sum(leaf => leaf.TotalHeight);
         }
 
         /// <summary>
@@ -223,22 +181,7 @@ namespace RalleLio.Silverlight.Controls
         /// </summary>
         internal override void RenderHierarchyContent()
         {
-            if (this.PreRenderRequired)
-            {
-                this.PreRender();
-            }
-            Canvas canvas = this.ItemsCanvas;
-            double viewWidth = Math.Max(0, Math.Min(this.Width, this.gridControl.GetWidth() - this.X));
-            double viewHeight = Math.Max(0, Math.Min(this.Height, this.gridControl.GetHeight() - this.Y));
-            canvas.SetValue(Canvas.LeftProperty, this.X);
-            canvas.SetValue(Canvas.TopProperty, this.Y);
-            canvas.Width = viewWidth;
-            canvas.Height = viewHeight;
-            RectangleGeometry clip = new RectangleGeometry();
-            clip.Rect = new Rect(0, 0, viewWidth + 1, viewHeight + 1);
-            canvas.Clip = clip;
-
-            this.RenderingManager.RenderStart();
+            Size view = this.StartRenderHierarchyContent();
             foreach (HierarchyItem item in this.displayedItems)
             {
                 Rect rect = item.DrawBounds;
@@ -249,7 +192,7 @@ namespace RalleLio.Silverlight.Controls
                     rect.Height = item.TotalHeight;
                     padding.Left = item.itemLevel * this.compactStyleRenderingItemsIndent;
                 }
-                if (rect.Bottom < 0 || rect.Y > viewHeight)
+                if (rect.Bottom < 0 || rect.Y > view.Height)
                 {
                     continue;
                 }
@@ -265,13 +208,9 @@ namespace RalleLio.Silverlight.Controls
         /// <param name="autoResizeMode">The auto resize mode.</param>
         public override void AutoResize(AutoResizeMode autoResizeMode)
         {
-            if (this.gridControl == null)
+            if (!this.StartAutoResize())
             {
                 return;
-            }
-            if (this.PreRenderRequired)
-            {
-                this.PreRender();
             }
             if (autoResizeMode != AutoResizeMode.FitCellContent)
             {
