@@ -479,5 +479,19 @@ namespace RalleLio.Silverlight.Controls.Tests
             this.RightClick(this.Header(this.grid.ColumnsHierarchy.Items[0]));
             Assert.Equal(new[] { "Filter", "Clear Filter" }, this.Menu().Items.OfType<MenuItem>().Select(m => m.Text));
         }
+
+        [Fact]
+        public void An_empty_or_null_source_clears_the_shown_headers_and_cells()
+        {
+            this.Start();
+            foreach (IEnumerable empty in new IEnumerable[] { new List<Sale>(), null })
+            {
+                this.Bind(Sales());
+                Canvas cells = (Canvas)VisualTreeHelper.GetParent(this.Elements<GridCellElement>(this.grid).Last());
+                this.Bind(empty);
+                Assert.DoesNotContain(this.Elements<HierarchyItemElement>(this.grid), e => e.Tag != null);
+                Assert.Equal(0, cells.Width);
+            }
+        }
     }
 }

@@ -536,5 +536,30 @@ namespace RalleLio.Silverlight.Controls.Tests
         }
 
         #endregion
+
+        [Fact]
+        public void WithoutIndicationADropOnTheRightHalfLandsAfterTheItem()
+        {
+            this.StartGrid(2, 4, 200);
+            this.grid.ColumnsHierarchy.AllowDragDrop = true;
+            this.grid.AllowDragDropIndication = false;
+            Point from = At(this.cols[0], 30);
+            Point to = At(this.cols[2], 70);
+            this.host.Drag(from.X, from.Y, to.X, to.Y);
+            this.Render();
+            Assert.Equal("C1 C2 C0 C3", Order(this.cols, true));
+        }
+
+        [Fact]
+        public void DeleteClearsTheSelectedCells()
+        {
+            this.StartGrid(3, 3, 200);
+            this.Click(this.At(0, 0));
+            this.Press(Key.Right, ModifierKeys.Shift);
+            this.Press(Key.Delete);
+            Assert.Equal("", this.CellShownAt(this.At(0, 1)).Content);
+            Assert.Equal("", this.grid.CellsArea.GetCellValue(this.rows[0], this.cols[0]));
+            Assert.Equal(2, this.CellShownAt(this.At(0, 2)).Content);
+        }
     }
 }

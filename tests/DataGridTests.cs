@@ -568,5 +568,31 @@ namespace RalleLio.Silverlight.Controls.Tests
         }
 
         #endregion
+
+        [Fact]
+        public void ASpanAmongChildItemsCoversOnlyItsAnchorsSiblings()
+        {
+            this.grid = new DataGrid { Width = 600, Height = 300 };
+            this.root.Children.Add(this.grid);
+            this.host = new StandInHost(this.root, 800, 400);
+            HierarchyItem year = this.grid.ColumnsHierarchy.Items.Add("Year");
+            HierarchyItem north = this.grid.RowsHierarchy.Items.Add("North");
+            HierarchyItem south = this.grid.RowsHierarchy.Items.Add("South");
+            HierarchyItem[] cols = { year.Items.Add("Q1"), year.Items.Add("Q2"), this.grid.ColumnsHierarchy.Items.Add("Total") };
+            HierarchyItem[] rows = { north.Items.Add("Oslo"), north.Items.Add("Bergen"), north.Items.Add("Tromso"),
+                south.Items.Add("Rome"), south.Items.Add("Naples"), this.grid.RowsHierarchy.Items.Add("East") };
+            foreach (HierarchyItem row in rows)
+            {
+                foreach (HierarchyItem col in cols)
+                {
+                    this.grid.CellsArea.SetCellValue(row, col, row.Text + "." + col.Text);
+                }
+            }
+            this.grid.CellsArea.SetCellSpan(rows[0], cols[0], 3, 2);
+            this.grid.Refresh();
+            this.Render();
+            Assert.Equal(13, this.Shown<GridCellElement>().Count());
+            Assert.Equal("East.Q1", this.Cell(rows[5], cols[0]).Content);
+        }
     }
 }

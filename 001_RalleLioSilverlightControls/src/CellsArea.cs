@@ -313,9 +313,9 @@ namespace RalleLio.Silverlight.Controls
 		}
 
 		/// <summary>
-		/// Finds the stored span whose index rectangle holds this cell. Only ItemIndex is compared,
-		/// not parent, so items at the same index under another parent also match. Without a match,
-		/// returns a 1 by 1 span of the cell itself.
+		/// Finds the stored span whose index rectangle holds this cell. The cell's items must be
+		/// under the same parents as the span's anchor items. Without a match, returns a 1 by 1 span
+		/// of the cell itself.
 		/// </summary>
 		internal CellSpan GetCellSpanGroup(HierarchyItem rowItem, HierarchyItem columnItem)
 		{
@@ -323,7 +323,9 @@ namespace RalleLio.Silverlight.Controls
 			while (spansEnum.MoveNext())
 			{
 				CellSpan cSOld = (CellSpan)spansEnum.Value;
-				if (cSOld.ColumnItem.ItemIndex <= columnItem.ItemIndex
+				if (cSOld.ColumnItem.ParentItem == columnItem.ParentItem
+					&& cSOld.RowItem.ParentItem == rowItem.ParentItem
+					&& cSOld.ColumnItem.ItemIndex <= columnItem.ItemIndex
 					&& cSOld.ColumnItem.ItemIndex + cSOld.ColumnsCount > columnItem.ItemIndex
 					&& cSOld.RowItem.ItemIndex <= rowItem.ItemIndex
 					&& cSOld.RowItem.ItemIndex + cSOld.RowsCount > rowItem.ItemIndex

@@ -49,8 +49,8 @@ namespace RalleLio.Silverlight.Controls
 
             if (ItemsSource == null || boundFields == null || boundFields.Count == 0)
             {
-                RefreshInternal();
                 PaintSuspended = false;
+                RefreshInternal();
                 return;
             }
 
@@ -59,8 +59,8 @@ namespace RalleLio.Silverlight.Controls
             IEnumerator e = ItemsSource.GetEnumerator();
             if (e == null || e.MoveNext() == false)
             {
-                RefreshInternal();
                 PaintSuspended = false;
+                RefreshInternal();
                 return;
             }
 

@@ -723,7 +723,7 @@ namespace RalleLio.Silverlight.Controls
 		/// Handles the keys of the grid while no cell editor is open. An arrow key moves the selected
 		/// cell from the keyboard range start; with Shift it moves the range end and the cells between
 		/// the start and the end are selected. With AllowPaste, Ctrl+V pastes into the selected cells.
-		/// A handled key is marked Handled.
+		/// Delete clears the selected cells. A handled key is marked Handled.
 		/// </summary>
 		private void HandleKeyboardEvent(KeyEventArgs e)
 		{
@@ -738,6 +738,12 @@ namespace RalleLio.Silverlight.Controls
 					this.PasteDataFromClipBoard(e);
 					e.Handled = true;
 				}
+				return;
+			}
+			if (e.Key == Key.Delete)
+			{
+				this.DeleteSelectedData();
+				e.Handled = true;
 				return;
 			}
 			GridCell startCell = this.cellKBRangeSelectionStart;

@@ -697,7 +697,7 @@ namespace RalleLio.Silverlight.Controls
 
 		/// <summary>
 		/// Ends the drag. Dropped on a sibling, the dragged item moves before it, or after it when
-		/// the drop indicator points right or down, unless HierarchyItemDragEnding cancels; dropped
+		/// dropped on its right or lower half, unless HierarchyItemDragEnding cancels; dropped
 		/// anywhere else, it stays where it was.
 		/// </summary>
 		void EndDrag(HierarchyItem item)
@@ -711,6 +711,8 @@ namespace RalleLio.Silverlight.Controls
 			this.OnHierarchyItemDragEnding(args);
 			if (!args.Cancel && this.CanDrop(item))
 			{
+				// The side is worked out at the drop point, whether indication is on or not.
+				this.UpdateDragDropIndicators(item);
 				List<HierarchyItem> list = GetSiblingItems(dragItem);
 				list.Remove(dragItem);
 				int index = list.IndexOf(item);
