@@ -693,5 +693,50 @@ namespace RalleLio.Silverlight.Controls.Tests
         }
 
         #endregion
+
+        [Fact]
+        public void Submenus_RevealEndsWithTheScrollBarsHiddenAndTheLastItemReachable()
+        {
+            MenuItem file, recent, edit;
+            Menu menu = this.StartMenuBar(out file, out recent, out edit);
+            menu.AnimationType = AnimationType.Reveal;
+            this.Hover(file);
+            // Half way the content is taller than the drop-down, so the scroll bars show.
+            this.host.Advance(TimeSpan.FromMilliseconds(100));
+            this.host.Advance(TimeSpan.FromSeconds(1));
+
+            Assert.Equal(Visibility.Collapsed, Find<ScrollablePanel>(file.Popup.Child, "ScrollablePanel").ElementBottomVerticalScrollBar.Visibility);
+            this.Click(Child(file, 2));
+            Assert.Equal("Clicked Exit", this.events.Last());
+        }
+
+        [Fact]
+        public void Submenus_HorizontalMenuStacksItsItemsAndOpensToTheRight()
+        {
+            Menu menu = new Menu { Orientation = Orientation.Horizontal };
+            MenuItem file = new MenuItem("File");
+            file.Items.Add(new MenuItem("Open"));
+            menu.Items.Add(file);
+            menu.Items.Add(new MenuItem("Edit"));
+            this.Start(menu, 600, 400);
+
+            this.Hover(file);
+
+            Assert.Equal(new Point(0, file.ActualHeight), this.TopLeft((MenuItem)menu.Items[1]));
+            Assert.Equal(new Point(file.ActualWidth, 0), this.TopLeft(file.Popup.Child));
+        }
+
+        [Fact]
+        public void ContextMenu_ClosesOnAClickOnAStringItem()
+        {
+            ContextMenu menu = new ContextMenu();
+            menu.Items.Add("Copy");
+            this.Start(menu, 600, 400);
+            menu.Open(new Point(50, 40));
+
+            this.Click((MenuItem)menu.ItemContainerGenerator.ContainerFromIndex(0));
+
+            Assert.False(menu.IsOpened);
+        }
     }
 }

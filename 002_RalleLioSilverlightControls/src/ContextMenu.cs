@@ -186,10 +186,11 @@ namespace RalleLio.Silverlight.Controls
         protected override void OnItemsChanged(NotifyCollectionChangedEventArgs e)
         {
             base.OnItemsChanged(e);
-            // Items that are not MenuItems, such as a "-" separator, get no handler; handlers
-            // are re-attached after each change so each item holds one.
-            foreach (MenuItem item in System.Linq.Enumerable.OfType<MenuItem>(this.Items))
+            // Each item's container, also the MenuItem generated for a data item, gets the
+            // handler; handlers are re-attached after each change so each item holds one.
+            for (int i = 0; i < this.Items.Count; i++)
             {
+                MenuItem item = (MenuItem)this.ItemContainerGenerator.ContainerFromIndex(i);
                 item.Click -= item_Click;
                 item.Click += item_Click;
             }

@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Markup;
 
 namespace RalleLio.Silverlight.Controls
 {
@@ -54,14 +55,24 @@ namespace RalleLio.Silverlight.Controls
 
         /// <summary>
         /// Gets or sets the direction in which the drop-downs of the top-level items open:
-        /// Vertical opens them below the items, Horizontal to the right of them.
+        /// Vertical sets the items in a row and opens the drop-downs below them, Horizontal sets
+        /// the items in a column and opens the drop-downs to the right of them.
         /// </summary>
         [Category("Appearance")]
         [Description("Gets or sets the direction in which the drop-downs of the top-level items open.")]
         public Orientation Orientation
         {
-            get;
-            set;
+            get { return orientation; }
+            set
+            {
+                orientation = value;
+                // The items panel stacks the top-level items across the direction the drop-downs
+                // open in.
+                Orientation panelOrientation = value == Orientation.Horizontal ? Orientation.Vertical : Orientation.Horizontal;
+                ItemsPanel = (ItemsPanelTemplate)XamlReader.Load(
+                    "<ItemsPanelTemplate xmlns=\"http://schemas.microsoft.com/winfx/2006/xaml/presentation\">" +
+                    "<StackPanel Orientation=\"" + panelOrientation + "\" /></ItemsPanelTemplate>");
+            }
         }
 
         /// <summary>
@@ -88,6 +99,8 @@ namespace RalleLio.Silverlight.Controls
         }
 
         #endregion
+
+        private Orientation orientation;
 
         // Set while a drop-down opened by a click is open, so hovering follows.
         internal bool isClickedToOpen;

@@ -93,18 +93,18 @@ namespace RalleLio.Silverlight.Controls
             return base.MeasureOverride(availableSize);
         }
 
-        // The scroll bars show while the content is taller than the panel, and scroll over the
-        // part that does not fit.
+        // The scroll bars show while the content is taller than the panel; only then do they
+        // take their height off the viewport, and scroll over the part that does not fit.
         protected override Size ArrangeOverride(Size finalSize)
         {
             Size size = base.ArrangeOverride(finalSize);
             if (ElementTopVerticalScrollBar != null)
             {
                 double viewport = finalSize.Height;
-                if (ElementTopVerticalScrollBar.Visibility == Visibility.Visible)
+                Visibility visibility = contentHeight > viewport ? Visibility.Visible : Visibility.Collapsed;
+                if (visibility == Visibility.Visible)
                     viewport -= 2 * ScrollBarHeight;
                 double overflow = Math.Max(0, contentHeight - viewport);
-                Visibility visibility = overflow > 0 ? Visibility.Visible : Visibility.Collapsed;
                 foreach (ScrollBar scrollBar in new ScrollBar[] { ElementTopVerticalScrollBar, ElementBottomVerticalScrollBar })
                 {
                     scrollBar.Maximum = overflow;
