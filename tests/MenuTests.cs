@@ -654,7 +654,7 @@ namespace RalleLio.Silverlight.Controls.Tests
             Assert.Equal(0, open.BackgroundHighlight.Opacity);
             Assert.Same(open.NormalForeBrush, open.Foreground);
             open.IsEnabled = false;
-            this.Hover(open);
+            this.Hover(recent);
             Assert.Same(open.DisabledForeBrush, open.Foreground);
         }
 
@@ -690,6 +690,29 @@ namespace RalleLio.Silverlight.Controls.Tests
 
             Assert.False(recent.Popup.IsOpen);
             Assert.True(file.Popup.IsOpen);
+        }
+
+        #endregion
+
+        #region Disabled items
+
+        [Fact]
+        public void Disabled_AClickOnADisabledItemRaisesNothingAndKeepsTheDropDownOpen()
+        {
+            MenuItem file, recent, edit;
+            this.StartMenuBar(out file, out recent, out edit);
+            MenuItem redo = new MenuItem("Redo") { IsEnabled = false };
+            edit.Items.Add(redo);
+            int clicks = 0;
+            redo.Click += (s, e) => clicks++;
+            this.Hover(edit);
+            this.events.Clear();
+
+            this.Click(redo);
+
+            Assert.Equal(0, clicks);
+            Assert.Empty(this.events);
+            Assert.True(edit.Popup.IsOpen);
         }
 
         #endregion

@@ -1125,7 +1125,7 @@ namespace RalleLio.Silverlight.Controls
                 // takes priority over the expanded look. This branch and the disabled branch do
                 // not reach the text foreground copy or VisualStateChanged below.
                 VisualStateManager.GoToState(this, "MouseOver", useTransitions);
-                VisualStateManager.GoToState((Button)HeaderElement, "MouseOver", useTransitions);
+                VisualStateManager.GoToState((Control)HeaderElement, "MouseOver", useTransitions);
                 Foreground = HighlightForeBrush;
                 return;
             }
@@ -1136,7 +1136,7 @@ namespace RalleLio.Silverlight.Controls
                 {
                     VisualStateManager.GoToState(this, "Normal", useTransitions);
                     if (HeaderElement != null)
-                        VisualStateManager.GoToState((Button)HeaderElement, "Normal", useTransitions);
+                        VisualStateManager.GoToState((Control)HeaderElement, "Normal", useTransitions);
                 }
             }
             if (HeaderElement != null)
@@ -1146,7 +1146,7 @@ namespace RalleLio.Silverlight.Controls
                     // An expanded item uses the Pressed state on both the item and its header
                     // button, and uses SelectedForeBrush when one is set.
                     VisualStateManager.GoToState(this, "Pressed", useTransitions);
-                    VisualStateManager.GoToState((Button)HeaderElement, "Pressed", useTransitions);
+                    VisualStateManager.GoToState((Control)HeaderElement, "Pressed", useTransitions);
 
                     if (SelectedForeBrush != null)
                     {

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 
 namespace System.Windows.Input
 {
@@ -111,13 +112,13 @@ namespace System.Windows.Input
             Route(control, e => e.RaiseFocus(new RoutedEventArgs { OriginalSource = control }, true), () => false);
         }
 
-        /// <summary>Calls the action on the element and each visual parent until stop says so.</summary>
+        /// <summary>Calls the action on the element and each visual parent until stop says so; a popup's child ends the route (its popup is not its visual parent in Silverlight).</summary>
         internal static void Route(UIElement source, Action<UIElement> raise, Func<bool> stop)
         {
             for (UIElement e = source; e != null; e = e.VisualParent)
             {
                 raise(e);
-                if (stop()) return;
+                if (stop() || e.VisualParent is Popup) return;
             }
         }
 

@@ -36,7 +36,6 @@ namespace System.Windows.Controls.Primitives
         protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
         {
             base.OnMouseLeftButtonDown(e);
-            if (!this.IsEnabled) return;
             e.Handled = true;
             this.Focus();
             this.CaptureMouse();
@@ -50,7 +49,7 @@ namespace System.Windows.Controls.Primitives
             e.Handled = true;
             this.IsPressed = false;
             this.ReleaseMouseCapture();
-            if (this.IsEnabled && this.AbsoluteBounds().Contains(e.GetPosition(null))) this.OnClick();
+            if (this.AbsoluteBounds().Contains(e.GetPosition(null))) this.OnClick();
         }
     }
 
@@ -153,7 +152,7 @@ namespace System.Windows.Controls.Primitives
         protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
         {
             base.OnMouseLeftButtonDown(e);
-            if (e.Handled || !this.IsEnabled) return;
+            if (e.Handled) return;
             e.Handled = true;
             Point p = e.GetPosition(this);
             double along = this.Orientation == Orientation.Horizontal ? p.X / Math.Max(1, this.ActualWidth) : p.Y / Math.Max(1, this.ActualHeight);

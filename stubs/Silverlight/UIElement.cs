@@ -211,6 +211,8 @@ namespace System.Windows
         internal void RaiseMouseButton(MouseButtonEventArgs e, bool down)
         {
             var control = this as Control;
+            // A disabled control takes no mouse input (its On... methods and handlers); the event goes on to its parents.
+            if (control != null && !control.IsEnabled) return;
             if (control != null) { if (down) control.OnMouseLeftButtonDownInternal(e); else control.OnMouseLeftButtonUpInternal(e); }
             if (e.Handled) return;
             MouseButtonEventHandler handler = down ? this.MouseLeftButtonDown : this.MouseLeftButtonUp;
@@ -220,6 +222,7 @@ namespace System.Windows
         internal void RaiseMouseMove(MouseEventArgs e)
         {
             var control = this as Control;
+            if (control != null && !control.IsEnabled) return;
             if (control != null) control.OnMouseMoveInternal(e);
             if (!e.Handled && this.MouseMove != null) this.MouseMove(this, e);
         }
@@ -227,6 +230,7 @@ namespace System.Windows
         internal void RaiseMouseEnterLeave(MouseEventArgs e, bool enter)
         {
             var control = this as Control;
+            if (control != null && !control.IsEnabled) return;
             if (control != null) { if (enter) control.OnMouseEnterInternal(e); else control.OnMouseLeaveInternal(e); }
             MouseEventHandler handler = enter ? this.MouseEnter : this.MouseLeave;
             if (handler != null) handler(this, e);
@@ -235,6 +239,7 @@ namespace System.Windows
         internal void RaiseMouseWheel(MouseWheelEventArgs e)
         {
             var control = this as Control;
+            if (control != null && !control.IsEnabled) return;
             if (control != null) control.OnMouseWheelInternal(e);
             if (!e.Handled && this.MouseWheel != null) this.MouseWheel(this, e);
         }
