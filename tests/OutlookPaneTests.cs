@@ -438,6 +438,25 @@ namespace RalleLio.Silverlight.Controls.Tests
             Assert.Same(disabled, item.Foreground);
         }
 
+        [Fact]
+        public void ThePopupButtonShowsTheFlyOutBesideThePaneASecondTimeAndClosesItAgain()
+        {
+            Start();
+            Click(this.items[2]);
+            Click(this.pane.HeaderItem.CollapseButton);
+            ToggleButton popupButton = this.pane.HeaderItem.PopupButton;
+            Click(popupButton);
+            Click(popupButton);
+
+            Click(popupButton);
+            Point shown = this.items[2].ContentItem.TransformToVisual(this.host.Application.RootVisual).Transform(new Point());
+            Click(popupButton);
+
+            Assert.Equal(30, shown.X);
+            Assert.False(this.pane.HeaderItem.IsPopupOpened);
+            Assert.False(popupButton.IsChecked.Value);
+        }
+
         #endregion
     }
 }

@@ -187,7 +187,8 @@ namespace System.Windows.Controls
             bool own = owner == null || this.HasLocalValue(ContentProperty);
             object content = own ? this.Content : owner.Content;
             DataTemplate template = this.HasLocalValue(ContentTemplateProperty) || owner == null ? this.ContentTemplate : owner.ContentTemplate;
-            if (content == this.shownContent && template == this.shownTemplate && (this.child != null || content == null)) return;
+            // An element content that another parent took meanwhile comes back here.
+            if (content == this.shownContent && template == this.shownTemplate && ((this.child != null && this.child.VisualParent == this) || content == null)) return;
             if (this.child != null && this.child.VisualParent == this) Detach(this.child);
             this.shownContent = content;
             this.shownTemplate = template;
