@@ -536,5 +536,40 @@ namespace RalleLio.Silverlight.Controls.Tests
         }
 
         #endregion
+
+        #region A value that does not convert
+
+        public class Stock
+        {
+            public int Qty { get; set; }
+        }
+
+        [Fact]
+        public void AnEditThatDoesNotConvertClosesTheEditorAndLeavesTheRecordAsItWas()
+        {
+            this.grid = new DataGrid { Width = 500, Height = 200 };
+            this.root.Children.Add(this.grid);
+            this.host = new StandInHost(this.root, 600, 400);
+            Stock stock = new Stock { Qty = 5 };
+            this.grid.ItemsSource = new List<Stock> { stock };
+            this.grid.CellsArea.DefaultCellEditTemplate = (DataTemplate)XamlReader.Load("<DataTemplate xmlns='http://schemas.microsoft.com/winfx/2006/xaml/presentation'>"
+                + "<TextBox Text='{Binding Qty, Mode=TwoWay}' /></DataTemplate>");
+            this.RecordEditing(null);
+            this.Render();
+
+            HierarchyItem qty = this.grid.ColumnsHierarchy.Items[0], row = this.grid.RowsHierarchy.Items[0];
+            this.grid.ShowEditor(row, qty);
+            this.Render();
+            this.host.MouseMove(qty.GridCoordinates.X + 10, row.GridCoordinates.Y + 10);
+            ((TextBox)this.host.FocusedElement).Text = "x9";
+            this.grid.CloseEditor(false);
+            this.Render();
+
+            Assert.Equal("DeActivated", this.events.Last());
+            Assert.Equal(5, stock.Qty);
+            Assert.Equal("none", this.EditCell());
+        }
+
+        #endregion
     }
 }

@@ -72,14 +72,18 @@ namespace System.Windows.Data
             }
         }
 
-        /// <summary>Writes the target's value back to the source (two-way bindings).</summary>
+        /// <summary>Writes the target's value back to the source (two-way bindings); a value that does not convert leaves the source as it was.</summary>
         public void UpdateSource()
         {
             object owner; PropertyInfo info;
             Walk(this.Source, this.PathText, out owner, out info);
             if (info == null || !info.CanWrite) return;
             object value = this.target.GetValue(this.property);
-            if (value != null && !info.PropertyType.IsInstanceOfType(value)) value = Markup.ValueConverter.Convert(value, info.PropertyType);
+            if (value != null && !info.PropertyType.IsInstanceOfType(value))
+            {
+                try { value = Markup.ValueConverter.Convert(value, info.PropertyType); }
+                catch (Exception) { return; }
+            }
             info.SetValue(owner, value, null);
         }
     }
