@@ -66,22 +66,11 @@ namespace System.Windows
 
     public class VisualTransition : DependencyObject
     {
-        public string From { get; set; }
-        public string To { get; set; }
-        public Duration GeneratedDuration { get; set; }
-        public Storyboard Storyboard { get; set; }
     }
 }
 
 namespace System.Windows.Media.Animation
 {
-    public struct KeyTime
-    {
-        public TimeSpan TimeSpan { get; private set; }
-        public static KeyTime FromTimeSpan(TimeSpan timeSpan) { return new KeyTime { TimeSpan = timeSpan }; }
-        public static implicit operator KeyTime(TimeSpan timeSpan) { return FromTimeSpan(timeSpan); }
-    }
-
     public abstract class Timeline : DependencyObject
     {
         public Duration Duration { get; set; }
@@ -129,9 +118,7 @@ namespace System.Windows.Media.Animation
         internal Dictionary<string, object> NameScope { get; set; }
 
         public static string GetTargetName(Timeline element) { return (string)element.GetValue(TargetNameProperty); }
-        public static void SetTargetName(Timeline element, string name) { element.SetValue(TargetNameProperty, name); }
         public static PropertyPath GetTargetProperty(Timeline element) { return (PropertyPath)element.GetValue(TargetPropertyProperty); }
-        public static void SetTargetProperty(Timeline element, PropertyPath path) { element.SetValue(TargetPropertyProperty, path); }
 
         internal override TimeSpan NaturalLength
         {
@@ -236,7 +223,6 @@ namespace System.Windows.Media.Animation
     {
         public double? From { get; set; }
         public double? To { get; set; }
-        public double? By { get; set; }
 
         /// <summary>With no Duration a double animation runs one second.</summary>
         internal override TimeSpan NaturalLength { get { return TimeSpan.FromSeconds(1); } }
@@ -245,46 +231,11 @@ namespace System.Windows.Media.Animation
         {
             double origin = baseValue is double ? (double)baseValue : 0;
             double from = this.From ?? origin;
-            double to = this.To ?? (this.By.HasValue ? from + this.By.Value : origin);
+            double to = this.To ?? origin;
             TimeSpan length = this.Length;
             double progress = length <= TimeSpan.Zero ? 1 : Math.Min(1, time.TotalMilliseconds / length.TotalMilliseconds);
             value = from + (to - from) * progress;
             return true;
-        }
-    }
-
-    public abstract class ObjectKeyFrame : DependencyObject
-    {
-        public KeyTime KeyTime { get; set; }
-        public object Value { get; set; }
-    }
-
-    public sealed class DiscreteObjectKeyFrame : ObjectKeyFrame
-    {
-    }
-
-    public class ObjectKeyFrameCollection : Collection<ObjectKeyFrame>
-    {
-    }
-
-    public sealed class ObjectAnimationUsingKeyFrames : Timeline
-    {
-        private readonly ObjectKeyFrameCollection keyFrames = new ObjectKeyFrameCollection();
-
-        public ObjectKeyFrameCollection KeyFrames { get { return this.keyFrames; } }
-
-        /// <summary>With no Duration the animation runs to its last key frame.</summary>
-        internal override TimeSpan NaturalLength
-        {
-            get { return this.keyFrames.Count == 0 ? TimeSpan.Zero : this.keyFrames.Max(k => k.KeyTime.TimeSpan); }
-        }
-
-        /// <summary>The value of the last key frame whose time has come.</summary>
-        internal override bool TryGetValue(TimeSpan time, object baseValue, out object value)
-        {
-            ObjectKeyFrame frame = this.keyFrames.Where(k => k.KeyTime.TimeSpan <= time).OrderBy(k => k.KeyTime.TimeSpan).LastOrDefault();
-            value = frame != null ? frame.Value : null;
-            return frame != null;
         }
     }
 }

@@ -36,12 +36,6 @@ namespace System.Windows.Browser
             return true;
         }
 
-        public void DetachEvent(string eventName, EventHandler<HtmlEventArgs> handler)
-        {
-            EventHandler<HtmlEventArgs> h;
-            if (this.handlers.TryGetValue(eventName, out h)) this.handlers[eventName] = h - handler;
-        }
-
         /// <summary>Raises a page event; true when a handler prevented the browser's default.</summary>
         internal bool Raise(string eventName, HtmlEventArgs args)
         {

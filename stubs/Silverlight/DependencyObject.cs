@@ -3,7 +3,6 @@
 // animated values and change callbacks.
 using System;
 using System.Collections.Generic;
-using System.Windows.Threading;
 
 namespace System.Windows
 {
@@ -102,10 +101,6 @@ namespace System.Windows
         /// <summary>Raised after any property's effective value changed (template bindings listen).</summary>
         internal event Action<DependencyObject, DependencyProperty> EffectiveValueChanged;
 
-        public Dispatcher Dispatcher { get { return Dispatcher.Current; } }
-
-        public bool CheckAccess() { return true; }
-
         public object GetValue(DependencyProperty dp)
         {
             object v;
@@ -121,12 +116,6 @@ namespace System.Windows
             object old = this.GetValue(dp);
             this.localValues[dp] = Coerce(dp, value);
             this.Changed(dp, old);
-        }
-
-        public void ClearValue(DependencyProperty dp)
-        {
-            object old = this.GetValue(dp);
-            if (this.localValues.Remove(dp)) this.Changed(dp, old);
         }
 
         public object ReadLocalValue(DependencyProperty dp)

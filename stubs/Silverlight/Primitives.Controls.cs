@@ -337,10 +337,8 @@ namespace System.Windows.Controls
     /// <summary>Shows part of its content: the content takes the room it wants and moves by the offsets.</summary>
     public class ScrollViewer : ContentControl
     {
-        public static readonly DependencyProperty HorizontalScrollBarVisibilityProperty = DependencyProperty.Register("HorizontalScrollBarVisibility", typeof(ScrollBarVisibility), typeof(ScrollViewer), new PropertyMetadata(ScrollBarVisibility.Disabled));
         public static readonly DependencyProperty VerticalScrollBarVisibilityProperty = DependencyProperty.Register("VerticalScrollBarVisibility", typeof(ScrollBarVisibility), typeof(ScrollViewer), new PropertyMetadata(ScrollBarVisibility.Visible));
 
-        public ScrollBarVisibility HorizontalScrollBarVisibility { get { return (ScrollBarVisibility)this.GetValue(HorizontalScrollBarVisibilityProperty); } set { this.SetValue(HorizontalScrollBarVisibilityProperty, value); } }
         public ScrollBarVisibility VerticalScrollBarVisibility { get { return (ScrollBarVisibility)this.GetValue(VerticalScrollBarVisibilityProperty); } set { this.SetValue(VerticalScrollBarVisibilityProperty, value); } }
 
         public double HorizontalOffset { get; private set; }
@@ -348,16 +346,13 @@ namespace System.Windows.Controls
         internal override bool ClipsToBounds { get { return true; } }
         public double ExtentHeight { get; private set; }
         public double ExtentWidth { get; private set; }
-        public double ViewportHeight { get { return this.ActualHeight; } }
-        public double ScrollableHeight { get { return Math.Max(0, this.ExtentHeight - this.ViewportHeight); } }
 
-        public void ScrollToVerticalOffset(double offset) { this.VerticalOffset = Math.Max(0, Math.Min(this.ScrollableHeight, offset)); LayoutManager.Invalidate(); }
         public void InvalidateScrollInfo() { LayoutManager.Invalidate(); }
 
         protected override Size MeasureOverride(Size availableSize)
         {
-            bool h = this.HorizontalScrollBarVisibility != ScrollBarVisibility.Disabled, v = this.VerticalScrollBarVisibility != ScrollBarVisibility.Disabled;
-            Size inner = new Size(h ? double.PositiveInfinity : availableSize.Width, v ? double.PositiveInfinity : availableSize.Height);
+            bool v = this.VerticalScrollBarVisibility != ScrollBarVisibility.Disabled;
+            Size inner = new Size(availableSize.Width, v ? double.PositiveInfinity : availableSize.Height);
             Size size = new Size();
             foreach (UIElement child in this.VisualChildren) { child.Measure(inner); size = child.DesiredSize; }
             this.ExtentWidth = size.Width;
@@ -370,14 +365,6 @@ namespace System.Windows.Controls
             foreach (UIElement child in this.VisualChildren)
                 child.Arrange(new Rect(-this.HorizontalOffset, -this.VerticalOffset, Math.Max(finalSize.Width, this.ExtentWidth), Math.Max(finalSize.Height, this.ExtentHeight)));
             return finalSize;
-        }
-
-        protected override void OnMouseWheel(MouseWheelEventArgs e)
-        {
-            base.OnMouseWheel(e);
-            if (e.Handled || this.ScrollableHeight <= 0) return;
-            e.Handled = true;
-            this.ScrollToVerticalOffset(this.VerticalOffset - e.Delta / 120.0 * 48);
         }
     }
 }

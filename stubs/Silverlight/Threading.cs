@@ -19,14 +19,6 @@ namespace System.Windows.Threading
 
         internal static readonly List<DispatcherTimer> Timers = new List<DispatcherTimer>();
 
-        public bool CheckAccess() { return true; }
-
-        public DispatcherOperation BeginInvoke(Delegate d, params object[] args)
-        {
-            this.queue.Enqueue(() => d.DynamicInvoke(args));
-            return new DispatcherOperation();
-        }
-
         public DispatcherOperation BeginInvoke(Action a)
         {
             this.queue.Enqueue(a);

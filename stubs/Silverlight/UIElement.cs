@@ -188,12 +188,6 @@ namespace System.Windows
             return popup != null && popup.IsOpen;
         }
 
-        internal bool IsAncestorOf(UIElement element)
-        {
-            for (UIElement e = element; e != null; e = e.VisualParent) if (e == this) return true;
-            return false;
-        }
-
         /// <summary>Applies templates and raises Loaded once for this element and the live elements under it.</summary>
         internal void Load(List<FrameworkElement> loaded)
         {

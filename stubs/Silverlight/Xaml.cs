@@ -316,9 +316,6 @@ namespace System.Windows.Markup
             if (obj is Storyboard) { ((Storyboard)obj).Children.Add((Timeline)child); return; }
             if (obj is VisualStateGroup) { ((VisualStateGroup)obj).States.Add(child); return; }
             if (obj is VisualState) { ((VisualState)obj).Storyboard = (Storyboard)child; return; }
-            if (obj is VisualTransition) { ((VisualTransition)obj).Storyboard = (Storyboard)child; return; }
-            if (obj is ObjectAnimationUsingKeyFrames) { ((ObjectAnimationUsingKeyFrames)obj).KeyFrames.Add((ObjectKeyFrame)child); return; }
-            if (obj is ObjectKeyFrame) { ((ObjectKeyFrame)obj).Value = child; return; }
             throw Fail(childElement, obj.GetType().Name + " takes no content.");
         }
 
@@ -642,7 +639,6 @@ namespace System.Windows.Markup
             if (typeof(ImageSource).IsAssignableFrom(target)) return new BitmapImage(new Uri(text, UriKind.RelativeOrAbsolute));
             if (target == typeof(TimeSpan)) return TimeSpan.Parse(text, CultureInfo.InvariantCulture);
             if (target == typeof(Duration)) return text == "Automatic" || text == "Forever" ? Duration.Automatic : new Duration(TimeSpan.Parse(text, CultureInfo.InvariantCulture));
-            if (target == typeof(KeyTime)) return KeyTime.FromTimeSpan(TimeSpan.Parse(text, CultureInfo.InvariantCulture));
             if (target == typeof(PropertyPath)) return new PropertyPath(text);
             if (target == typeof(Cursor))
             {
