@@ -188,12 +188,6 @@ namespace System.Windows
             return popup != null && popup.IsOpen;
         }
 
-        internal bool IsAncestorOf(UIElement element)
-        {
-            for (UIElement e = element; e != null; e = e.VisualParent) if (e == this) return true;
-            return false;
-        }
-
         /// <summary>Applies templates and raises Loaded once for this element and the live elements under it.</summary>
         internal void Load(List<FrameworkElement> loaded)
         {
@@ -211,6 +205,8 @@ namespace System.Windows
         internal void RaiseMouseButton(MouseButtonEventArgs e, bool down)
         {
             var control = this as Control;
+            // A disabled control takes no mouse input (its On... methods and handlers); the event goes on to its parents.
+            if (control != null && !control.IsEnabled) return;
             if (control != null) { if (down) control.OnMouseLeftButtonDownInternal(e); else control.OnMouseLeftButtonUpInternal(e); }
             if (e.Handled) return;
             MouseButtonEventHandler handler = down ? this.MouseLeftButtonDown : this.MouseLeftButtonUp;
@@ -220,6 +216,7 @@ namespace System.Windows
         internal void RaiseMouseMove(MouseEventArgs e)
         {
             var control = this as Control;
+            if (control != null && !control.IsEnabled) return;
             if (control != null) control.OnMouseMoveInternal(e);
             if (!e.Handled && this.MouseMove != null) this.MouseMove(this, e);
         }
@@ -227,6 +224,7 @@ namespace System.Windows
         internal void RaiseMouseEnterLeave(MouseEventArgs e, bool enter)
         {
             var control = this as Control;
+            if (control != null && !control.IsEnabled) return;
             if (control != null) { if (enter) control.OnMouseEnterInternal(e); else control.OnMouseLeaveInternal(e); }
             MouseEventHandler handler = enter ? this.MouseEnter : this.MouseLeave;
             if (handler != null) handler(this, e);
@@ -235,6 +233,7 @@ namespace System.Windows
         internal void RaiseMouseWheel(MouseWheelEventArgs e)
         {
             var control = this as Control;
+            if (control != null && !control.IsEnabled) return;
             if (control != null) control.OnMouseWheelInternal(e);
             if (!e.Handled && this.MouseWheel != null) this.MouseWheel(this, e);
         }
