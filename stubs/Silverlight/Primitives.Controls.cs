@@ -334,15 +334,13 @@ namespace System.Windows.Controls
 
     public enum ScrollBarVisibility { Disabled, Auto, Hidden, Visible }
 
-    /// <summary>Shows part of its content: the content takes the room it wants and moves by the offsets.</summary>
+    /// <summary>Shows part of its content: the content takes the room it wants, from the top left.</summary>
     public class ScrollViewer : ContentControl
     {
         public static readonly DependencyProperty VerticalScrollBarVisibilityProperty = DependencyProperty.Register("VerticalScrollBarVisibility", typeof(ScrollBarVisibility), typeof(ScrollViewer), new PropertyMetadata(ScrollBarVisibility.Visible));
 
         public ScrollBarVisibility VerticalScrollBarVisibility { get { return (ScrollBarVisibility)this.GetValue(VerticalScrollBarVisibilityProperty); } set { this.SetValue(VerticalScrollBarVisibilityProperty, value); } }
 
-        public double HorizontalOffset { get; private set; }
-        public double VerticalOffset { get; private set; }
         internal override bool ClipsToBounds { get { return true; } }
         public double ExtentHeight { get; private set; }
         public double ExtentWidth { get; private set; }
@@ -363,7 +361,7 @@ namespace System.Windows.Controls
         protected override Size ArrangeOverride(Size finalSize)
         {
             foreach (UIElement child in this.VisualChildren)
-                child.Arrange(new Rect(-this.HorizontalOffset, -this.VerticalOffset, Math.Max(finalSize.Width, this.ExtentWidth), Math.Max(finalSize.Height, this.ExtentHeight)));
+                child.Arrange(new Rect(0, 0, Math.Max(finalSize.Width, this.ExtentWidth), Math.Max(finalSize.Height, this.ExtentHeight)));
             return finalSize;
         }
     }
