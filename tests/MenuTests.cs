@@ -248,6 +248,32 @@ namespace RalleLio.Silverlight.Controls.Tests
         }
 
         [Fact]
+        public void ContextMenu_WithApplicationBoundariesARequestedPlaceNearTheEdgesStaysInside()
+        {
+            ContextMenu menu = new ContextMenu();
+            menu.Items.Add(new MenuItem("Copy"));
+            this.Start(menu, 600, 400);
+
+            menu.Open(new Point(500, 380), true);
+
+            Size size = menu.Popup.Child.DesiredSize;
+            Assert.Equal(400 - size.Height, menu.Popup.VerticalOffset);
+            Assert.Equal(600 - size.Width, menu.Popup.HorizontalOffset);
+        }
+
+        [Fact]
+        public void ContextMenu_TextSetLaterUpdatesATopLevelItemsHeader()
+        {
+            MenuItem copy, more;
+            ContextMenu menu = this.StartContextMenu(out copy, out more);
+            menu.Open(new Point(50, 40));
+
+            copy.Text = "Kopieren";
+
+            Assert.Equal("Kopieren", HeaderText(copy));
+        }
+
+        [Fact]
         public void ContextMenu_ClosesOnAClickOnATopLevelItem()
         {
             MenuItem copy, more;

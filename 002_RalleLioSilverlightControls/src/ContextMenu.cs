@@ -87,16 +87,16 @@ namespace RalleLio.Silverlight.Controls
                     // UpdateLayout runs after IsOpen is set so Popup.Child.DesiredSize holds a
                     // measured size for the bounds checks below.
                     this.UpdateLayout();
-                    if (useApplicationBoundariesAsRestriction && (p1.Y + Popup.Child.DesiredSize.Height > visual.RenderSize.Height))
+                    if (useApplicationBoundariesAsRestriction && (p1.Y + location.Y + Popup.Child.DesiredSize.Height > visual.RenderSize.Height))
                     {
-                        // Shifts the popup up by the overflow only; the requested location.Y is
-                        // not used on this branch.
-                        var range = (p1.Y + Popup.Child.DesiredSize.Height) - visual.RenderSize.Height;
-                        Popup.VerticalOffset = - range;
+                        // Shifts the popup up from the requested location by the overflow, so its
+                        // bottom edge meets the root visual's bottom.
+                        var range = (p1.Y + location.Y + Popup.Child.DesiredSize.Height) - visual.RenderSize.Height;
+                        Popup.VerticalOffset = location.Y - range;
                     }
                     else
                         Popup.VerticalOffset = location.Y;
-                    if (useApplicationBoundariesAsRestriction && (p1.X + Popup.Child.DesiredSize.Width > visual.RenderSize.Width))
+                    if (useApplicationBoundariesAsRestriction && (p1.X + location.X + Popup.Child.DesiredSize.Width > visual.RenderSize.Width))
                     {
                         var range = (p1.X + Popup.Child.DesiredSize.Width) - visual.RenderSize.Width;
                         // Right-aligns the popup to the parent's width rather than the root

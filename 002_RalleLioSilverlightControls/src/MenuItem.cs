@@ -235,14 +235,14 @@ namespace RalleLio.Silverlight.Controls
 
         #region Text
 
-        // The child index follows CreateDefaultMenuItemHeader. Non-root headers hold the image at
-        // 0 and the text at 1; root headers hold only the text at 0. Nothing happens before the
-        // template builds the default header.
+        // The child index follows CreateDefaultMenuItemHeader. Non-root and context-menu headers
+        // hold the image at 0 and the text at 1; other root headers hold only the text at 0.
+        // Nothing happens before the template builds the default header.
         private static void OnTextPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             MenuItem menuItem = d as MenuItem;
             if (menuItem.DefaultHeader == null) return;
-            if (!(menuItem.IsRootItem))
+            if (!(menuItem.IsRootItem) || menuItem.ParentItemsControl is ContextMenu)
             {
                 (menuItem.DefaultHeader.Children[1] as TextBlock).Text = menuItem.Text;
             }
@@ -273,13 +273,13 @@ namespace RalleLio.Silverlight.Controls
 
         #region Image
 
-        // Root headers have no image, so the image is ignored for them. Before the template is
-        // applied, the image is picked up when the header is built.
+        // Root headers of a normal menu have no image, so the image is ignored for them. Before
+        // the template is applied, the image is picked up when the header is built.
         private static void OnImagePropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             MenuItem menuItem = d as MenuItem;
             if (menuItem.DefaultHeader == null) return;
-            if (!(menuItem.IsRootItem))
+            if (!(menuItem.IsRootItem) || menuItem.ParentItemsControl is ContextMenu)
             {
                 (menuItem.DefaultHeader.Children[0] as Image).Source = menuItem.ImageSource;
             }
@@ -695,7 +695,7 @@ namespace RalleLio.Silverlight.Controls
                 }
                 else if (IsMouseOver)
                 {                    
-                    if (IsRootItem == false)
+                    if (IsRootItem == false || Menu is ContextMenu)
                     {
                         VisualStateManager.GoToState(this, "MouseOver", useTransitions);
                         Foreground = HighlightForeBrush;
@@ -894,7 +894,7 @@ namespace RalleLio.Silverlight.Controls
                 for (int i = 0, count = Items.Count; i < count; i++)
                 {
                     MenuItem childItem = ItemContainerGenerator.ContainerFromIndex(i) as MenuItem;
-                    if (childItem.Popup != null && childItem.Popup.IsOpen)
+                    if (childItem != null && childItem.Popup != null && childItem.Popup.IsOpen)
                     {
                         childItem.Popup.HorizontalOffset = childItem.DesiredSize.Width;
                     }
