@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interop;
+using System.Windows.Markup;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using RalleLio.Silverlight.Controls;
@@ -366,6 +367,27 @@ namespace RalleLio.Silverlight.Controls.Tests
             Assert.Same(disabled, mail.Foreground);
         }
 
+        [Fact]
+        public void AReenabledItemWithAButtonHeaderExpandsAgainWhenTheMouseEntersIt()
+        {
+            var pane = new NavigationPane { ExpandType = ItemExpandType.AutoExpand };
+            var mail = new NavigationPaneItem("Mail") { Content = new Border { Height = 40 } };
+            mail.Template = (ControlTemplate)XamlReader.Load("<ControlTemplate xmlns='http://schemas.microsoft.com/winfx/2006/xaml/presentation'"
+                + " xmlns:x='http://schemas.microsoft.com/winfx/2006/xaml' xmlns:local='clr-namespace:RalleLio.Silverlight.Controls;assembly=RalleLio.Silverlight.Controls'"
+                + " TargetType='local:NavigationPaneItem'><StackPanel><Button x:Name='Header' Content='{TemplateBinding Header}' />"
+                + "<Border x:Name='ItemsBorder'><local:ExpandableContentControl x:Name='AnimationPresenter' Content='{TemplateBinding Content}' /></Border>"
+                + "</StackPanel></ControlTemplate>");
+            pane.Items.Add(mail);
+            var host = new StandInHost(pane, 200, 400);
+            Point p = Middle(mail.HeaderElement);
+
+            mail.IsEnabled = false;
+            mail.IsEnabled = true;
+            host.MouseMove(p.X, p.Y);
+
+            Assert.True(mail.IsExpanded);
+        }
+
         #endregion
 
         #region Job 3: LayoutPanel
@@ -463,6 +485,46 @@ namespace RalleLio.Silverlight.Controls.Tests
             Assert.Equal(new Rect(220, 0, 50, 120), Slot(panel, 0));
             Assert.Equal(new Rect(220, 120, 50, 60), Slot(panel, 1));
             Assert.Equal(new Rect(270, 0, 30, 100), Slot(panel, 2));
+        }
+
+        [Fact]
+        public void AChildLongerThanTheLineHasALineOfItsOwnAndTheNextChildStartsTheNextLine()
+        {
+            // Beside an Auto cell a star cell is measured unbounded and arranged to its size, so a
+            // child can be longer than the arranged line.
+            LayoutPanel rows = Panel(LayoutViewType.HorizontalWrap, 350, 20, 100, 30, 100, 10, 150, 10);
+            var rowsGrid = new Grid();
+            rowsGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Auto) });
+            rowsGrid.ColumnDefinitions.Add(new ColumnDefinition());
+            rows.SetValue(Grid.ColumnProperty, 1);
+            rowsGrid.Children.Add(rows);
+            new StandInHost(rowsGrid, 300, 200);
+            LayoutPanel columns = Panel(LayoutViewType.VerticalWrap, 30, 250, 40, 100, 20, 50, 10, 80);
+            var columnsGrid = new Grid();
+            columnsGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
+            columnsGrid.RowDefinitions.Add(new RowDefinition());
+            Grid.SetRow(columns, 1);
+            columnsGrid.Children.Add(columns);
+            new StandInHost(columnsGrid, 300, 200);
+
+            Assert.Equal(new Rect(0, 20, 100, 30), Slot(rows, 1));
+            Assert.Equal(new Rect(100, 20, 100, 30), Slot(rows, 2));
+            Assert.Equal(new Rect(0, 50, 150, 10), Slot(rows, 3));
+            Assert.Equal(new Rect(30, 0, 40, 100), Slot(columns, 1));
+            Assert.Equal(new Rect(30, 100, 40, 50), Slot(columns, 2));
+            Assert.Equal(new Rect(70, 0, 10, 80), Slot(columns, 3));
+        }
+
+        [Fact]
+        public void AHorizontalWrapCentredVerticallyCentresTheRowsBetweenTheTopAndBottomOffsets()
+        {
+            LayoutPanel panel = Panel(LayoutViewType.HorizontalWrap, 120, 20, 120, 30, 120, 10);
+            panel.InitialOffset = new Thickness(0, 10, 0, 30);
+            panel.VerticalContentAlignment = VerticalAlignment.Center;
+            Show(panel);
+
+            Assert.Equal(new Rect(0, 70, 120, 30), Slot(panel, 0));
+            Assert.Equal(new Rect(0, 100, 120, 10), Slot(panel, 2));
         }
 
         [Fact]

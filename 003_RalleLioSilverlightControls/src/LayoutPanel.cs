@@ -553,18 +553,19 @@ namespace RalleLio.Silverlight.Controls
                     indirectOffset += curLineSize.Width;
                     tmpInitialOffset += curLineSize.Width;
                     curLineSize = sz;
+                    lineStart = i;
 
-                    // A child taller than the whole column gets a column of its own. ++i both ends
-                    // that column after this child and makes the loop skip it, and curLineSize,
-                    // which still holds this child's size, advances the offset by its width.
+                    // A child taller than the whole column gets a column of its own, and the next
+                    // column starts after it. curLineSize, which still holds this child's size,
+                    // advances the offset by its width.
                     if (sz.Height > panelSize.Height)  // Element is wider then the line.
                     {
-                        ArrangeWrapElements(i, ++i, tmpInitialOffset, sz.Width, finalSize);
+                        ArrangeWrapElements(i, i + 1, tmpInitialOffset, sz.Width, finalSize);
                         tmpInitialOffset += curLineSize.Width;
                         indirectOffset += curLineSize.Width;
                         curLineSize = new Size();
+                        lineStart = i + 1;
                     }
-                    lineStart = i;
                 }
                 else
                 {
@@ -627,13 +628,14 @@ namespace RalleLio.Silverlight.Controls
                     ArrangeWrapElements(lineStart, i, indirectOffset, curLineSize.Width, finalSize);
                     indirectOffset += curLineSize.Width;
                     curLineSize = sz;
+                    lineStart = i;
                     if (sz.Height > panelSize.Height) // Element is wider then the line.
                     {
-                        ArrangeWrapElements(i, ++i, indirectOffset, sz.Width, finalSize);
+                        ArrangeWrapElements(i, i + 1, indirectOffset, sz.Width, finalSize);
                         indirectOffset += curLineSize.Width;
                         curLineSize = new Size();
+                        lineStart = i + 1;
                     }
-                    lineStart = i;
                 }
                 else
                 {
@@ -677,16 +679,17 @@ namespace RalleLio.Silverlight.Controls
                     indirectOffset += curLineSize.Height;
                     tmpInitialOffset += curLineSize.Height;
                     curLineSize = sz;
-                    // A child wider than the whole row gets a row of its own. ++i ends that row
-                    // and skips the child in the loop.
+                    lineStart = i;
+                    // A child wider than the whole row gets a row of its own, and the next row
+                    // starts after it.
                     if (sz.Width > panelSize.Width) // Element is wider then the line.
                     {
-                        ArrangeWrapElements(i, ++i, tmpInitialOffset, sz.Height, finalSize);
+                        ArrangeWrapElements(i, i + 1, tmpInitialOffset, sz.Height, finalSize);
                         tmpInitialOffset += curLineSize.Height;
                         indirectOffset += curLineSize.Height;
                         curLineSize = new Size();
+                        lineStart = i + 1;
                     }
-                    lineStart = i;
                 }
                 else
                 {
@@ -708,9 +711,9 @@ namespace RalleLio.Silverlight.Controls
                 switch (this.VerticalContentAlignment)
                 {
                     case VerticalAlignment.Center:
-                        // For example, a height of 200, content of 120 and Top 10 give 100 - 60 -
-                        // 5 = 35. InitialOffset.Bottom is not part of the centred value.
-                        offset = finalSize.Height / 2 - indirectOffset / 2 - this.InitialOffset.Top / 2;
+                        // For example, a height of 200, content of 120, Top 10 and Bottom 30 give
+                        // 100 - 60 + 5 - 15 = 30.
+                        offset = finalSize.Height / 2 - indirectOffset / 2 + this.InitialOffset.Top / 2 - this.InitialOffset.Bottom / 2;
                         break;
                     case VerticalAlignment.Bottom: offset = finalSize.Height - indirectOffset - this.InitialOffset.Bottom;
                         break;
@@ -742,13 +745,14 @@ namespace RalleLio.Silverlight.Controls
                     ArrangeWrapElements(lineStart, i, indirectOffset, curLineSize.Height, finalSize);
                     indirectOffset += curLineSize.Height;
                     curLineSize = sz;
+                    lineStart = i;
                     if (sz.Width > panelSize.Width) // Element is wider then the line.
                     {
-                        ArrangeWrapElements(i, ++i, indirectOffset, sz.Height, finalSize);
+                        ArrangeWrapElements(i, i + 1, indirectOffset, sz.Height, finalSize);
                         indirectOffset += curLineSize.Height;
                         curLineSize = new Size();
+                        lineStart = i + 1;
                     }
-                    lineStart = i;
                 }
                 else
                 {

@@ -1125,7 +1125,8 @@ namespace RalleLio.Silverlight.Controls
                 // takes priority over the expanded look. This branch and the disabled branch do
                 // not reach the text foreground copy or VisualStateChanged below.
                 VisualStateManager.GoToState(this, "MouseOver", useTransitions);
-                VisualStateManager.GoToState((Control)HeaderElement, "MouseOver", useTransitions);
+                if (HeaderElement is Control)
+                    VisualStateManager.GoToState((Control)HeaderElement, "MouseOver", useTransitions);
                 Foreground = HighlightForeBrush;
                 return;
             }
@@ -1135,7 +1136,7 @@ namespace RalleLio.Silverlight.Controls
                 if (!IsExpanded)
                 {
                     VisualStateManager.GoToState(this, "Normal", useTransitions);
-                    if (HeaderElement != null)
+                    if (HeaderElement is Control)
                         VisualStateManager.GoToState((Control)HeaderElement, "Normal", useTransitions);
                 }
             }
@@ -1146,7 +1147,8 @@ namespace RalleLio.Silverlight.Controls
                     // An expanded item uses the Pressed state on both the item and its header
                     // button, and uses SelectedForeBrush when one is set.
                     VisualStateManager.GoToState(this, "Pressed", useTransitions);
-                    VisualStateManager.GoToState((Control)HeaderElement, "Pressed", useTransitions);
+                    if (HeaderElement is Control)
+                        VisualStateManager.GoToState((Control)HeaderElement, "Pressed", useTransitions);
 
                     if (SelectedForeBrush != null)
                     {
@@ -1217,7 +1219,8 @@ namespace RalleLio.Silverlight.Controls
         private void headerElement_MouseLeave(object sender, MouseEventArgs e)
         {
             // Leaving the header clears the pane's canScroll flag.
-            this.NavigationPane.canScroll = false;
+            if (this.NavigationPane != null)
+                this.NavigationPane.canScroll = false;
             IsMouseOver = false;
             ChangeVisualState();
         }
@@ -1229,7 +1232,7 @@ namespace RalleLio.Silverlight.Controls
         private void headerElement_MouseEnter(object sender, MouseEventArgs e)
         {
             // Hovering can only expand the item. Leaving the header never collapses it.
-            if (this.NavigationPane.ExpandType == ItemExpandType.AutoExpand)
+            if (this.NavigationPane != null && this.NavigationPane.ExpandType == ItemExpandType.AutoExpand)
             {
                 IsExpanded = true;
             }
@@ -1646,9 +1649,9 @@ namespace RalleLio.Silverlight.Controls
             if (HeaderElement != null && HeaderElement is Button)
             {
                 Button button = HeaderElement as Button;
-                button.IsEnabled = IsExpanded;
+                button.IsEnabled = IsEnabled;
             }
-            if (DefaultHeader != null && defaultHeaderText != null && DisabledForeBrush != null)
+            if (DefaultHeader != null && defaultHeaderText != null && DisabledForeBrush != null && !IsEnabled)
             {
                 defaultHeaderText.Foreground = DisabledForeBrush;
             }
@@ -1657,8 +1660,8 @@ namespace RalleLio.Silverlight.Controls
                 // Disabling the item collapses it through the setter, so the pane can still cancel
                 // the collapse.
                 IsExpanded = false;
-                ChangeVisualState();
             }
+            ChangeVisualState();
 
         }
 
@@ -1831,6 +1834,10 @@ namespace RalleLio.Silverlight.Controls
         {
             get
             {
+                if (ParentCollection == null)
+                {
+                    return null;
+                }
                 int nextItemIndex = this.ParentItemsControl.ItemContainerGenerator.IndexFromContainer(this) + 1;
                 // For the last item, index + 1 equals Count, so null is returned.
                 if (ParentCollection != null && ParentCollection.Count > nextItemIndex)
