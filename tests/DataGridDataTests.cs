@@ -351,6 +351,29 @@ namespace RalleLio.Silverlight.Controls.Tests
         }
 
         [Fact]
+        public void Filters_added_or_removed_after_binding_reach_the_value_rows_of_a_pivot()
+        {
+            this.Start();
+            this.grid.PivotValuesOnRows = true;
+            this.grid.BoundPivotColumns.Add(new BoundField("City", "City"));
+            this.grid.BoundPivotValues.Add(new BoundValueField("Min", "Amount", PivotFieldFunction.Min));
+            this.grid.BoundPivotValues.Add(new BoundValueField("Max", "Amount", PivotFieldFunction.Max));
+            this.Bind(Sales());
+            Assert.Equal(new[] { "10|5", "100|9" }, this.Shown());
+
+            FilterGroup<double?> osloOver50 = new FilterGroup<double?>();
+            osloOver50.AddFilter(new NumericFilter { ComparisonOperator = NumericComparisonOperator.GREATER_THAN, Value = 50 }, FilterOperator.AND);
+            HierarchyItemFilter filter = new HierarchyItemFilter { Item = this.grid.ColumnsHierarchy.Items[0], Filter = osloOver50 };
+            this.grid.RowsHierarchy.Filters.Add(filter);
+            this.Redraw();
+            Assert.Equal(new[] { "100|9" }, this.Shown());
+
+            this.grid.RowsHierarchy.Filters.Remove(filter);
+            this.Redraw();
+            Assert.Equal(new[] { "10|5", "100|9" }, this.Shown());
+        }
+
+        [Fact]
         public void Filter_dialog_applies_the_chosen_condition_on_OK_and_leaves_it_on_Cancel()
         {
             this.Start();
@@ -378,6 +401,35 @@ namespace RalleLio.Silverlight.Controls.Tests
             this.Click((Button)this.grid.FindName("btnFilterWindowCancel"));
             Assert.Equal(Visibility.Collapsed, dialog.Visibility);
             Assert.Equal(new[] { "Ann", "Cid" }, this.Names());
+        }
+
+        [Fact]
+        public void Filter_dialog_shows_a_numeric_filters_value_in_full_and_OK_keeps_it()
+        {
+            this.Start();
+            this.Bind(Sales());
+            HierarchyItem amount = this.grid.ColumnsHierarchy.Items[3];
+            amount.AllowFiltering = true;
+            this.Redraw();
+            ComboBox condition = (ComboBox)this.grid.FindName("comboBoxFilters1");
+            TextBox value = (TextBox)this.grid.FindName("textBoxValue1");
+            Button ok = (Button)this.grid.FindName("btnFilterWindowOk");
+
+            // Greater Than 0 keeps every row, Less Than 9.001 keeps Bob's 9 and Dan's 5.
+            foreach (var set in new[] { new { Index = 5, Number = 0.0, Names = new[] { "Ann", "Bob", "Cid", "Dan" } },
+                new { Index = 3, Number = 9.001, Names = new[] { "Bob", "Dan" } } })
+            {
+                this.Click(this.Elements<ToggleButton>(this.Header(amount)).Last());
+                condition.SelectedIndex = set.Index;
+                value.Text = set.Number.ToString();
+                this.Click(ok);
+                Assert.Equal(set.Names, this.Names());
+
+                this.Click(this.Elements<ToggleButton>(this.Header(amount)).Last());
+                Assert.Equal(set.Number.ToString(), value.Text);
+                this.Click(ok);
+                Assert.Equal(set.Names, this.Names());
+            }
         }
 
         [Fact]

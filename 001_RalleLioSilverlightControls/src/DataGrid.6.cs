@@ -575,7 +575,7 @@ namespace RalleLio.Silverlight.Controls
                 re.Width = Width;
                 re.Height = Height;
                 re.RenderCycle = renderCycle;
-                re.Owner = key;
+                re.Owner = owner;
                 re.AppliedTemplate = null;
 
                 if (!parentCanvas.Children.Contains(re.Element))

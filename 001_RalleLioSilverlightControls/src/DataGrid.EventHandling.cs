@@ -61,8 +61,8 @@ namespace RalleLio.Silverlight.Controls
 
             }
             bool isOnToggle = false;
-            // The offsets are subtracted from currentPosition here, not from the cursorPosition
-            // just captured.
+            // The press point is the cursorPosition just captured, less the offsets.
+            currentPosition = cursorPosition;
             currentPosition.X -= offsetX;
             currentPosition.Y -= offsetY;
 
@@ -366,8 +366,8 @@ namespace RalleLio.Silverlight.Controls
             this.isActiveEditorFocused = false;
             FrameworkElement activeEditor = null;
 
-            // If the template content fails to load, no editor is opened. RefreshInternal and the
-            // post-activation event below still run all the same.
+            // If the template content fails to load, no editor is opened. RefreshInternal still
+            // runs; the post-activation event below is raised only for an opened editor.
             try
             {
                 activeEditor = (FrameworkElement)editTemplate.LoadContent();
@@ -392,7 +392,7 @@ namespace RalleLio.Silverlight.Controls
                 this.cellsArea.lastEditCellHash = ComputeHash(colItem, rowItem);
             }
             this.RefreshInternal();
-            if (this.CellEditorActivated != null)
+            if (this.CellEditorActivated != null && activeEditor != null)
             {
                 this.CellEditorActivated(this, new GridCellEventArgs(cell));
             }
@@ -1046,9 +1046,9 @@ namespace RalleLio.Silverlight.Controls
             this.columnsHierarchy.X = this.rowsHierarchy.Visible ? this.rowsHierarchy.Width : 0;
             this.rowsHierarchy.Y = this.columnsHierarchy.Visible ? this.columnsHierarchy.Height : 0;
             this.columnsHierarchy.X += this.ScrollOffset.X;
-            this.columnsHierarchy.Y += this.ScrollOffset.Y;
+            this.columnsHierarchy.Y = this.ScrollOffset.Y;
             this.rowsHierarchy.Y += this.ScrollOffset.Y;
-            this.rowsHierarchy.X += this.ScrollOffset.X;
+            this.rowsHierarchy.X = this.ScrollOffset.X;
 
             this.columnsHierarchy.PreRender();
             this.rowsHierarchy.PreRender();            

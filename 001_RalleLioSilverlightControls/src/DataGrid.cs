@@ -508,9 +508,8 @@ namespace RalleLio.Silverlight.Controls {
                         NumericFilter nf0 = (NumericFilter)fg.GetFilterAt(0);
                         comboBoxFilters1.SelectedIndex = (int)nf0.ComparisonOperator + 1;
                         if (nf0.Value != null) {
-                            // The "#.##" format keeps at most two decimals, so 3.14159 is shown as
-                            // "3.14" and 12.5 as "12.5".
-                            textBoxValue1.Text = string.Format("{0:#.##}", nf0.Value);
+                            // The value is shown in full, so 0 is "0" and 3.14159 stays "3.14159".
+                            textBoxValue1.Text = string.Format("{0}", nf0.Value);
                             textBoxValue1.Visibility = Visibility.Visible;
                         }
                     }
@@ -519,7 +518,7 @@ namespace RalleLio.Silverlight.Controls {
                         NumericFilter nf1 = (NumericFilter)fg.GetFilterAt(1);
                         comboBoxFilters2.SelectedIndex = (int)nf1.ComparisonOperator + 1;
                         if (nf1.Value != null) {
-                            textBoxValue2.Text = string.Format("{0:#.##}", nf1.Value);
+                            textBoxValue2.Text = string.Format("{0}", nf1.Value);
                         }
                     }
                 }

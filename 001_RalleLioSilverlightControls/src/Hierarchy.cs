@@ -444,6 +444,7 @@ namespace RalleLio.Silverlight.Controls
             // item.
             Items.isFiltered = true;
             Items.isFilteringInSync = false;
+            SummaryItems.isFilteringInSync = false;
             PreRenderRequired = true;
         }
 
