@@ -565,5 +565,74 @@ namespace RalleLio.Silverlight.Controls.Tests
             Assert.Equal(13, this.Shown<GridCellElement>().Count());
             Assert.Equal("East.Q1", this.Cell(rows[5], cols[0]).Content);
         }
+
+        [Fact]
+        public void ACellSetToNullShowsNothingAndNonEmptyCellsLeavesItOut()
+        {
+            this.StartGrid();
+            this.grid.CellsArea.SetCellValue(this.rowQ, this.colA, null);
+            this.grid.Refresh();
+            this.Render();
+            Assert.Null(this.Cell(this.rowQ, this.colA).Content);
+            Assert.Equal(8, this.grid.CellsArea.NonEmptyCells.Length);
+            Assert.DoesNotContain(this.grid.CellsArea.NonEmptyCells, c => c.RowItem == this.rowQ && c.ColumnItem == this.colA);
+            Assert.Contains(this.grid.CellsArea.Cells, c => c.RowItem == this.rowQ && c.ColumnItem == this.colA);
+        }
+
+        [Fact]
+        public void AutoResizeFitsACellWhoseTemplateFailsToItsValue()
+        {
+            this.StartGrid(g => this.colA.CellDataTemplate = (DataTemplate)System.Windows.Markup.XamlReader.Load(
+                "<DataTemplate xmlns=\"http://schemas.microsoft.com/winfx/2006/xaml/presentation\"><Border Style=\"{StaticResource NoSuchStyle}\" /></DataTemplate>"));
+            Assert.Equal("Q.A", this.Cell(this.rowQ, this.colA).Content);
+            this.grid.ColumnsHierarchy.AutoResize(AutoResizeMode.FitCellContent);
+            Assert.Equal(4 * 7, this.colA.Width); // "P1.A" at 7 px a character
+        }
+
+        [Fact]
+        public void DisablingAHeaderShowsItsDisabledStateAndEnablingItAgainRestoresIt()
+        {
+            this.StartGrid();
+            HierarchyItemElement header = this.Header(this.colB);
+            Func<string> state = () => VisualStateManager.GetVisualStateGroups((FrameworkElement)VisualTreeHelper.GetChild(header, 0))
+                .Cast<VisualStateGroup>().Single(g => g.Name == "ViewStates").CurrentState.Name;
+            Assert.Equal("Normal", state());
+            header.IsEnabled = false;
+            Assert.Equal("Disabled", state());
+            header.IsEnabled = true;
+            Assert.Equal("Normal", state());
+        }
+
+        [Fact]
+        public void DraggingASelectionPastAnEdgeScrollsByTheOvershootAndKeepsScrollingWhileHeld()
+        {
+            this.grid = new DataGrid { Width = 300, Height = 200 };
+            Canvas.SetLeft(this.grid, 100);
+            this.root.Children.Add(this.grid);
+            this.host = new StandInHost(this.root, 600, 400);
+            List<HierarchyItem> cols = Enumerable.Range(0, 8).Select(i => this.grid.ColumnsHierarchy.Items.Add("C" + i)).ToList();
+            List<HierarchyItem> rows = Enumerable.Range(0, 5).Select(i => this.grid.RowsHierarchy.Items.Add("R" + i)).ToList();
+            this.grid.Refresh();
+            this.Render();
+            this.grid.HorizontalScroll = 150;
+            this.Render();
+            Point cell = this.At(rows[1], cols[3]);
+            this.host.MouseDown(cell.X, cell.Y);
+            this.host.MouseMove(90, cell.Y);
+            Assert.Equal(140, this.grid.HorizontalScroll);
+            this.host.Advance(TimeSpan.FromMilliseconds(30));
+            Assert.True(this.grid.HorizontalScroll < 140, this.grid.HorizontalScroll.ToString());
+            this.host.MouseUp(90, cell.Y);
+            this.Render();
+
+            double scroll = this.grid.HorizontalScroll;
+            this.host.MouseDown(cell.X, cell.Y);
+            this.host.MouseMove(410, cell.Y);
+            double moved = this.grid.HorizontalScroll;
+            Assert.Equal(scroll + 10, moved);
+            this.host.Advance(TimeSpan.FromMilliseconds(30));
+            Assert.True(this.grid.HorizontalScroll > moved, this.grid.HorizontalScroll.ToString());
+            this.host.MouseUp(410, cell.Y);
+        }
     }
 }

@@ -778,7 +778,10 @@ namespace RalleLio.Silverlight.Controls
 				}
 			}
 			else
+			{
 				gridHost.keysList.Clear();
+				gridHost.valuesList.Clear();
+			}
 			
 		}
 		internal void InvalidateHashes()
@@ -993,7 +996,7 @@ namespace RalleLio.Silverlight.Controls
 			get
 			{
 				List<GridCell> cellsList = new List<GridCell>();
-				GetCells(ref cellsList, true);
+				GetCells(ref cellsList, false);
 				return cellsList.ToArray();
 			}
 		}
@@ -1002,7 +1005,7 @@ namespace RalleLio.Silverlight.Controls
 			get
 			{
 				List<GridCell> cellsList = new List<GridCell>();
-				GetCells(ref cellsList, false);
+				GetCells(ref cellsList, true);
 				return cellsList.ToArray();
 			}
 		}
@@ -1259,12 +1262,9 @@ namespace RalleLio.Silverlight.Controls
 						fe.Height = rect.Height;
 
 						fe.SetValue(Canvas.LeftProperty, rect.X);
-						fe.SetValue(Canvas.TopProperty, rect.Y);
+						fe.SetValue(Canvas.TopProperty, rect.Y + 1);
 					}
-					// The update goes to the group-header manager while the element was queried
-					// from the details manager; the details manager itself is not updated on this
-					// path.
-					rmRowGroupHeader.Update(re, rowitem);
+					rmRowDetails.Update(re, rowitem);
 
 				}
 				else
@@ -1730,7 +1730,7 @@ namespace RalleLio.Silverlight.Controls
 							// The reference check on Tag alone triggers a refresh. Boxed value
 							// types come back as new objects on each read, so such values refresh
 							// on every pass unless the skip test below catches them.
-							if (re.Tag != value && value != null)
+							if (re.Tag != value)
 							{
 								re.Tag = value;
 								forceMeasureAndArrange = true;
@@ -2309,7 +2309,8 @@ namespace RalleLio.Silverlight.Controls
 					gce.Content = value;
 				}
 				newContext = gce.DataContext != null ? gce.DataContext : value;
-				((FrameworkElement)gce.Content).DataContext = newContext;
+				if (gce.Content is FrameworkElement)
+					((FrameworkElement)gce.Content).DataContext = newContext;
 			}
 			else
 			{

@@ -127,6 +127,8 @@ namespace RalleLio.Silverlight.Controls
             this.DefaultStyleKey = typeof(HierarchyItemElement);
             // Lets the header take keyboard focus.
             IsTabStop = true;
+            // Enabling or disabling the header moves it into or out of the Disabled state.
+            IsEnabledChanged += delegate { UpdateStates(true); };
         }
 
         /// <summary>

@@ -39,6 +39,7 @@ namespace RalleLio.Silverlight.Controls
 
             this.DefaultStyleKey = typeof(RowGroupHeaderElement);
             this.IsTabStop = true;
+            this.IsEnabledChanged += delegate { this.UpdateStates(true); };
         }
 
         #endregion

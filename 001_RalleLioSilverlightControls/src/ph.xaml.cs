@@ -319,6 +319,7 @@ namespace RalleLio.Silverlight.Controls
 					{
 						if (!scrollTimerStarted)
 						{
+							scrollOnSelectionTimer.Start();
 							scrollTimerStarted = true;
 						}
 
@@ -334,12 +335,14 @@ namespace RalleLio.Silverlight.Controls
 					else
 					{
 						scrollTimerStarted = false;
+						scrollOnSelectionTimer.Stop();
 					}
 				}
 			}
 			else
 			{
 				scrollTimerStarted = false;
+				scrollOnSelectionTimer.Stop();
 			}
 
 			// finally check coordinates to find element where the cursor is over
@@ -1085,7 +1088,7 @@ namespace RalleLio.Silverlight.Controls
 			{
 				// Scrolling left never makes the stored offset positive, so it stops at the start
 				// of the content.
-				ScrollOffset = new Point(Math.Max(0,ScrollOffset.X + Math.Abs(point.X)), ScrollOffset.Y);
+				ScrollOffset = new Point(Math.Min(0,ScrollOffset.X + Math.Abs(point.X)), ScrollOffset.Y);
 				selectStartPosition.X += Math.Abs(lastScrollPosition.X - ScrollOffset.X);
 				shouldRefresh = true;
 			}
