@@ -333,6 +333,7 @@ namespace System.Windows.Controls
 
         public int IndexFromContainer(DependencyObject container)
         {
+            if (container == null) throw new ArgumentNullException("container");
             return this.Containers.FindIndex(c => c.Item1 == container);
         }
     }

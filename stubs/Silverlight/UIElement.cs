@@ -76,7 +76,16 @@ namespace System.Windows
         {
             if (child == null) return;
             child.VisualParent = null;
+            child.Unload();
             LayoutManager.Invalidate();
+        }
+
+        /// <summary>An element that leaves the tree raises Loaded again when it enters the live tree anew.</summary>
+        private void Unload()
+        {
+            if (!this.isLoaded) return;
+            this.isLoaded = false;
+            foreach (UIElement child in this.VisualChildren.ToList()) child.Unload();
         }
 
         public bool CaptureMouse() { return InputManager.Capture(this); }
