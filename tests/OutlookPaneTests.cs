@@ -439,6 +439,100 @@ namespace RalleLio.Silverlight.Controls.Tests
         }
 
         [Fact]
+        public void ACollapseThatEveryChangingHandlerCancelsKeepsThePaneExpanded()
+        {
+            Start();
+            this.pane.ExpandedChanging += (s, e) => e.Cancel = true;
+
+            Click(this.pane.HeaderItem.CollapseButton);
+
+            Assert.True(this.pane.IsExpanded);
+            Assert.Equal(200, this.pane.ActualWidth);
+            Assert.Equal(new[] { "ExpandedChanging" }, this.events);
+        }
+
+        [Fact]
+        public void APaneCollapsedBeforeLoadingShowsItsCollapsedHeaderAndExpands()
+        {
+            this.pane = new OutlookPane { Width = 200, DefaultWidth = 200, Height = 400, IsExpanded = false };
+            var root = new Canvas();
+            root.Children.Add(this.pane);
+            this.host = new StandInHost(root, 800, 600);
+
+            Assert.False(this.pane.HeaderItem.IsExpanded);
+            Assert.Equal(30, this.pane.ActualWidth);
+
+            Click(this.pane.HeaderItem.ExpandButton);
+
+            Assert.True(this.pane.HeaderItem.IsExpanded);
+            Assert.Equal(200, this.pane.ActualWidth);
+        }
+
+        [Fact]
+        public void SectionsOfPlainDataAreListedInTheOverflowMenu()
+        {
+            Start();
+            this.pane.Items.Add("Plain");
+            this.host.Update();
+
+            Click(this.pane.StatusItem.OverflowButton);
+
+            Assert.True(this.pane.ContextMenu.IsOpened);
+            MenuItem addOrRemove = MenuEntry("Add or Remove buttons");
+            Assert.Equal(4, addOrRemove.Items.Count);
+            Assert.Same(this.pane.ItemContainerGenerator.ContainerFromIndex(3), ((MenuItem)addOrRemove.Items[3]).Tag);
+        }
+
+        [Fact]
+        public void TheOverflowButtonOpensTheMenuAfterThePaneIsShownAgain()
+        {
+            Start();
+            var root = (Canvas)this.host.Application.RootVisual;
+            root.Children.Remove(this.pane);
+            this.host.Update();
+            root.Children.Add(this.pane);
+            this.host.Update();
+
+            Click(this.pane.StatusItem.OverflowButton);
+
+            Assert.True(this.pane.ContextMenu.IsOpened);
+        }
+
+        [Fact]
+        public void SelectedIndexIsMinusOneUntilASectionIsSelected()
+        {
+            Start();
+
+            Assert.Equal(-1, this.pane.SelectedIndex);
+
+            Click(this.items[2]);
+
+            Assert.Equal(2, this.pane.SelectedIndex);
+        }
+
+        [Fact]
+        public void AHeaderOrSectionWithoutAPaneTakesItsPopupButtonAndSelection()
+        {
+            var header = new OutlookPaneHeaderItem { Width = 200 };
+            var selected = new SolidColorBrush(Colors.Red);
+            var item = new OutlookPaneItem { DefaultHeader = "Alone", SelectedForeBrush = selected, IsSelected = true };
+            var root = new StackPanel();
+            root.Children.Add(item);
+            root.Children.Add(header);
+            this.host = new StandInHost(root, 400, 400);
+
+            Assert.Same(selected, item.Foreground);
+
+            header.IsExpanded = false;
+            this.host.Update();
+            Click(header.PopupButton);
+            Click(header.PopupButton);
+
+            Assert.False(header.PopupButton.IsChecked.Value);
+            Assert.False(header.IsPopupOpened);
+        }
+
+        [Fact]
         public void ThePopupButtonShowsTheFlyOutBesideThePaneASecondTimeAndClosesItAgain()
         {
             Start();

@@ -42,6 +42,8 @@ namespace RalleLio.Silverlight.Controls
         /// </summary>
         Point lastPosition = new Point();
         OutlookPaneItem selectedItem = null;
+        // Set while a cancelled IsExpanded change is written back.
+        bool isRevertingExpanded = false;
         public OutlookPaneHeaderItem header;
         OutlookPaneStatus status;
         ContextMenu popup;
@@ -681,8 +683,9 @@ namespace RalleLio.Silverlight.Controls
         {
             OutlookPane pane = d as OutlookPane;
             // With collapse mode off, the new IsExpanded value is still stored, but the width, the
-            // item headers and the events below are all skipped.
-            if (!pane.EnableCollapseMode)
+            // item headers and the events below are all skipped. So is the write-back of a
+            // cancelled change, which only restores the old value.
+            if (!pane.EnableCollapseMode || pane.isRevertingExpanded)
             {
                 return;
             }
@@ -691,10 +694,11 @@ namespace RalleLio.Silverlight.Controls
             pane.OnExpandedChanging(args);
             if (args.Cancel)
             {
-                // Writing the old value back runs this callback again for the reverting change.
-                // ExpandedChanging is raised a second time with the values swapped, and a handler
-                // that always cancels would keep swapping them.
+                // Writing the old value back runs this callback again for the reverting change,
+                // which the flag makes return at once, so ExpandedChanging is not raised for it.
+                pane.isRevertingExpanded = true;
                 pane.IsExpanded = (bool)e.OldValue;
+                pane.isRevertingExpanded = false;
                 return;
             }
 
@@ -906,6 +910,9 @@ namespace RalleLio.Silverlight.Controls
             // strip looks the same.
             if (this.status.OverflowButton != null)
             {
+                // Loaded comes again each time the strip re-enters the tree; removing the handler
+                // first keeps one subscription.
+                this.status.OverflowButton.Click -= new RoutedEventHandler(OverflowButton_Click);
                 this.status.OverflowButton.Click += new RoutedEventHandler(OverflowButton_Click);
                 foreach (ToggleButton t in this.status.Items)
                 {
@@ -1117,10 +1124,11 @@ namespace RalleLio.Silverlight.Controls
                 this.popup.Items.Add(item5);
 
             
-                // Every entry in Items must be an OutlookPaneItem, because the loop casts each
-                // one.
-                foreach (OutlookPaneItem t in this.Items)
+                // Each entry is taken from its container, so a plain data item is listed through
+                // the OutlookPaneItem generated for it.
+                for (int i = 0; i < this.Items.Count; i++)
                 {
+                    OutlookPaneItem t = this.ItemContainerGenerator.ContainerFromIndex(i) as OutlookPaneItem;
                     MenuItem item = new MenuItem();
                     item.Tag = t;
                     Grid titleGrid = new Grid();
@@ -1465,6 +1473,10 @@ namespace RalleLio.Silverlight.Controls
                 {
                     return;
                 }
+                if (pane.scrollView == null)
+                {
+                    return;
+                }
 
 
                 double heightForStatusHeightAndSpitter = 0;
@@ -1637,7 +1649,7 @@ namespace RalleLio.Silverlight.Controls
         {
             get
             {
-                return this.ItemContainerGenerator.IndexFromContainer(this.SelectedItem);
+                return this.SelectedItem == null ? -1 : this.ItemContainerGenerator.IndexFromContainer(this.SelectedItem);
             }
             set
             {

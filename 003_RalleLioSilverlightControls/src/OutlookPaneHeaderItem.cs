@@ -206,11 +206,14 @@ namespace RalleLio.Silverlight.Controls
         {
             OutlookPaneHeaderItem item = d as OutlookPaneHeaderItem;
             bool isExpanded = (bool)e.NewValue;
-            // This dereferences the popup, collapse and expand buttons, so IsExpanded may only
-            // change after the template has been applied with all three parts present.
-            item.popupButton.IsChecked = false;
-            item.CollapseButton.IsChecked = false;
-            item.ExpandButton.IsChecked = false;
+            // Before the template is applied there are no buttons yet; OnApplyTemplate then shows
+            // the layout for the current value.
+            if (item.popupButton != null)
+                item.popupButton.IsChecked = false;
+            if (item.CollapseButton != null)
+                item.CollapseButton.IsChecked = false;
+            if (item.ExpandButton != null)
+                item.ExpandButton.IsChecked = false;
             if (isExpanded)
             {
                 item.OnExpanded();
@@ -268,7 +271,10 @@ namespace RalleLio.Silverlight.Controls
         internal virtual void UpdateVisualState(bool useTransitions)
         {
             // This requires the expanded and collapsed panels and both header borders from the
-            // template. Exactly one of each pair is visible at a time.
+            // template, and does nothing before it is applied. Exactly one of each pair is visible
+            // at a time.
+            if (this.expandedPanel == null)
+                return;
             if (this.IsExpanded)
             {
                 this.expandedPanel.Visibility = Visibility.Visible;
@@ -337,6 +343,7 @@ namespace RalleLio.Silverlight.Controls
             // template's buttons and attached to the new ones.
             ExpandButton = GetTemplateChild(ElementExpandButtonName) as ToggleButton;
             CollapseButton = GetTemplateChild(ElementCollapseButtonName) as ToggleButton;
+            UpdateVisualState(false);
            
             if(popupButton!=null)
             {
@@ -377,11 +384,11 @@ namespace RalleLio.Silverlight.Controls
         internal void UnCheck()
         {
             // This undoes popupButton_Checked. The popup content is cleared first so the content
-            // item is free to return to this control's Content. It needs the template parts and a
-            // non-null OutlookPane.
+            // item is free to return to this control's Content. It needs the template parts; with
+            // no OutlookPane, as with no selected item, nothing was moved into the popup.
             this.popup.IsOpen = false;
             this.popupContent.Content = null;
-            if (this.outlookPane.SelectedItem != null)
+            if (this.outlookPane != null && this.outlookPane.SelectedItem != null)
             {
                 this.Content = this.outlookPane.SelectedItem.ContentItem;
                 // While collapsed, the returned content is hidden so it does not show inline in

@@ -468,11 +468,12 @@ namespace RalleLio.Silverlight.Controls
             // The flag must be set before DoToggle at the end of this method, or DoToggle would
             // return early and the initial collapse state would never reach the pane.
             this.isLoaded = true;
-            // An item that is selected when it loads must already have its pane set. The field is
-            // read directly here, with no null check.
+            // An item that is selected when it loads becomes its pane's selection, when it has a
+            // pane, and shows its Selected look either way.
             if (this.IsSelected)
             {
-                this.outlookPane.SelectedItem = this;
+                if (this.outlookPane != null)
+                    this.outlookPane.SelectedItem = this;
                 // No transitions, so an item that starts selected shows its Selected look without
                 // animating into it.
                 ChangeVisualState(false);
