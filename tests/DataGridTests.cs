@@ -590,17 +590,19 @@ namespace RalleLio.Silverlight.Controls.Tests
         }
 
         [Fact]
-        public void DisablingAHeaderShowsItsDisabledStateAndEnablingItAgainRestoresIt()
+        public void DisablingAHeaderOrCellShowsItsDisabledStateAndEnablingItAgainRestoresIt()
         {
             this.StartGrid();
-            HierarchyItemElement header = this.Header(this.colB);
-            Func<string> state = () => VisualStateManager.GetVisualStateGroups((FrameworkElement)VisualTreeHelper.GetChild(header, 0))
-                .Cast<VisualStateGroup>().Single(g => g.Name == "ViewStates").CurrentState.Name;
-            Assert.Equal("Normal", state());
-            header.IsEnabled = false;
-            Assert.Equal("Disabled", state());
-            header.IsEnabled = true;
-            Assert.Equal("Normal", state());
+            foreach (Control element in new Control[] { this.Header(this.colB), this.Cell(this.rowP1, this.colB) })
+            {
+                Func<string> state = () => VisualStateManager.GetVisualStateGroups((FrameworkElement)VisualTreeHelper.GetChild(element, 0))
+                    .Cast<VisualStateGroup>().Single(g => g.Name == "ViewStates").CurrentState.Name;
+                Assert.Equal("Normal", state());
+                element.IsEnabled = false;
+                Assert.Equal("Disabled", state());
+                element.IsEnabled = true;
+                Assert.Equal("Normal", state());
+            }
         }
 
         [Fact]

@@ -85,6 +85,8 @@ namespace RalleLio.Silverlight.Controls
             // Makes the control pick up the theme's default style keyed to GridCellElement, which
             // supplies the template with the Content part and the view states.
             DefaultStyleKey = typeof(GridCellElement);
+            // Enabling or disabling the cell moves it into or out of the Disabled state.
+            IsEnabledChanged += delegate { UpdateStates(true); };
         }
 
         /// <summary>
@@ -94,8 +96,8 @@ namespace RalleLio.Silverlight.Controls
         /// </summary>
         private void UpdateStates(bool useTransitions)
         {
-            // In this class IsEnabled is read only here. The state is refreshed from
-            // OnApplyTemplate and from the IsHover and IsSelected setters.
+            // The state is refreshed from OnApplyTemplate, from IsEnabledChanged and from the
+            // IsHover and IsSelected setters.
             if (!IsEnabled)
             {
                 VisualStateManager.GoToState(this, "Disabled", useTransitions);
