@@ -1840,7 +1840,7 @@ namespace RalleLio.Silverlight.Controls
                 }
                 int nextItemIndex = this.ParentItemsControl.ItemContainerGenerator.IndexFromContainer(this) + 1;
                 // For the last item, index + 1 equals Count, so null is returned.
-                if (ParentCollection != null && ParentCollection.Count > nextItemIndex)
+                if (ParentCollection.Count > nextItemIndex)
                 {
                     return this.ParentItemsControl.ItemContainerGenerator.ContainerFromIndex(nextItemIndex) as NavigationPaneItem;
                 }
